@@ -1,0 +1,55 @@
+using Tuna;
+using System.Xml.Serialization;
+
+using ZalsaLix;
+
+/*
+ * Hud element that allows the player to set their fire control mode
+ */
+class HudTargetEnemies : HudWorldSelection
+{
+	/// <summary>
+	/// Selecting this targets enemies only, using the Seedlings attack mode.
+	/// </summary>
+	public override bool OnSelectObject()
+	{
+		if (!m_Active)
+			return false;
+
+		App.sPlayerState.AttackMode = PlayerState.AttackModes.Seedlings;
+		App.sStateManager.Set(StateManager.StateID.PlayerFireControl, true);
+		App.sStateManager.Set(StateManager.StateID.PlayerTargetTrees, false);
+		App.sStateManager.Set(StateManager.StateID.PlayerTargetEnemies, true);
+
+		App.sSoundManager.Play("HudClick", 1.0f, 0.0f, false, false);
+
+		return true;
+	}
+
+	public override void Render()
+	{
+		base.Render();
+
+		if (m_Transition.IsComplete() && m_Transition.IsFadingOut())
+			return;
+
+		Vector2 pos = new Vector2(m_RotatedPosition.x, m_RotatedPosition.y);
+		float fade = m_IsSelected ? m_FadeAlphaStepped : m_Transition.Alpha();
+
+		App.sDrawing.SetLayer(Drawing.Layers.HudPlayer);
+
+		SpriteInstance.RawLayer layer = m_SpriteInstance.GetRawLayer("Selected");
+
+		if (layer != null)
+		{
+			// Highlight only when enemies are targeted and trees are not.
+			if (!(bool)(App.sStateManager.Get(StateManager.StateID.PlayerTargetEnemies)) || (bool)(App.sStateManager.Get(StateManager.StateID.PlayerTargetTrees)))
+				layer.mMode = SpriteDef.LayerModes.Disabled;
+			else
+				layer.mMode = SpriteDef.LayerModes.Normal;
+		}
+
+		if (m_SpriteInstance != null)
+			m_SpriteInstance.Render(pos, 1.0f, m_RootAngleOffset * (m_IsSelected ? 1.0f : m_Transition.Alpha()) + m_RootAngle, fade);
+	}
+}
