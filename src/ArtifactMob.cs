@@ -827,7 +827,7 @@ public class ArtifactMob : Vehicle
                     SetBehaviour(App.sBehaviourManager.GetBehaviour(BehaviourActivated));
                     SetTargetBehaviour(App.sBehaviourManager.GetBehaviour(TargetBehaviourActivated));
                     mBehaviourEnabled = true;
-                    Rotateable = mPrototype.Rotateable;
+                    Rotateable = ((Entity)mPrototype).Rotateable;
                 }
                 else
                 {

@@ -116,7 +116,7 @@ public class Colony
 
         if (sColoniesClut == null)
             sColoniesClut = new uint[256];
-        // The zone map is allocated once at a fixed 512 by 512. Level.LevelSize is assumed to be
+        // The zone map is allocated once at a fixed 512 by 512. Level.MapSize is assumed to be
         // no larger than 512.
         if (sColonyZones == null)
             sColonyZones = new byte[512 * 512];
@@ -263,13 +263,13 @@ public class Colony
         // of the box is claimed; otherwise only cells inside the ellipse are claimed.
         for (int y = top; y < bottom; ++y)
         {
-            if (y < 0 || y >= Level.LevelSize)
+            if (y < 0 || y >= Level.MapSize)
                 continue;
 
             float dy = (float)(y - cy);
             for (int x = left; x < right; ++x)
             {
-                if (x < 0 || x >= Level.LevelSize)
+                if (x < 0 || x >= Level.MapSize)
                     continue;
 
                 float dx = (float)(x - cx);
@@ -280,7 +280,7 @@ public class Colony
                 // 255 marks an unclaimed cell. Any other value is the UID of an earlier colony
                 // whose cell is being overwritten, so the later colony wins the cell and the
                 // overlap is only reported.
-                int oldColoniedZoneIndex = Colony.sColonyZones[(y * Level.LevelSize) + x];
+                int oldColoniedZoneIndex = Colony.sColonyZones[(y * Level.MapSize) + x];
                 if (oldColoniedZoneIndex != 255)
                 {
                     string overlappedColonyName = Colony.GetColony(oldColoniedZoneIndex).mName;
@@ -289,7 +289,7 @@ public class Colony
                 }
                 // The UID is stored as a byte, so UIDs of 255 and above wrap around or clash with
                 // the unclaimed marker. This keeps the usable count below 255 colonies.
-                Colony.sColonyZones[(y * Level.LevelSize) + x] = (byte)mUID;
+                Colony.sColonyZones[(y * Level.MapSize) + x] = (byte)mUID;
             }
         }
 
@@ -384,7 +384,7 @@ public class Colony
                     // if player has encountered an artefact in the colony, alert the player, and do so after the OnColonyDiscover so that message order is consistent
                     foreach (Artifact artifact in App.sArtifactManager.mArtifactList)
                     {
-                        if (artifact.mState != Artifact.State.eFound)
+                        if (artifact.mState != Artifact.ArtifactStates.Free)
                             continue;
                         if (artifact.mMob == null)
                             continue;
@@ -512,8 +512,8 @@ public class Colony
         // Multiplying by LevelSize and then dividing by it leaves the integer coordinate unchanged
         // unless the product overflows. The clamps below assume a 512-wide map to match the zone
         // array size.
-        int x = ((int)point.x * Level.LevelSize) / Level.LevelSize;
-        int y = ((int)point.y * Level.LevelSize) / Level.LevelSize;
+        int x = ((int)point.x * Level.MapSize) / Level.MapSize;
+        int y = ((int)point.y * Level.MapSize) / Level.MapSize;
         if (x < 0)
             x = 0;
         else if (x > 511)
@@ -524,7 +524,7 @@ public class Colony
             y = 511;
         // Returns 255 where no colony covers the cell. GetColony(int) turns that into null as long
         // as fewer than 256 colonies exist.
-        return Colony.sColonyZones[(y * Level.LevelSize) + x];
+        return Colony.sColonyZones[(y * Level.MapSize) + x];
     }
 
     public bool IsInColony(Vector2 point)
@@ -582,7 +582,7 @@ public class Colony
         float ry2 = halfSizeY * halfSizeY;
 
         float relaxation = 1.0f;
-        Vector2 minMax = new Vector2(4f, Level.LevelSize - 4f);       
+        Vector2 minMax = new Vector2(4f, Level.MapSize - 4f);       
         int attempts = 0;
         do
         {
@@ -848,7 +848,7 @@ public class Colony
 
     public static byte[] GenerateColonyMask()
     {
-        byte[] mask = new byte[Level.LevelSize * Level.LevelSize];
+        byte[] mask = new byte[Level.MapSize * Level.MapSize];
         for (int i = 0; i < mask.Length; i++)
             mask[i] = 255;
 
@@ -872,12 +872,12 @@ public class Colony
 
             for (int y = top; y < bottom; ++y)
             {
-                if (y < 0 || y >= Level.LevelSize)
+                if (y < 0 || y >= Level.MapSize)
                     continue;
                 float dy = (float)(y - cy);
                 for (int x = left; x < right; ++x)
                 {
-                    if (x < 0 || x >= Level.LevelSize)
+                    if (x < 0 || x >= Level.MapSize)
                         continue;
                     float dx = (float)(x - cx);
                     bool inColony = ((dy * dy) / ry2) + ((dx * dx) / rx2) <= 1.0f;
@@ -885,12 +885,12 @@ public class Colony
                         continue;
                     // The mask only marks covered cells, so an overlap here does not matter. Only
                     // the alpha is returned.
-                    mask[(y * Level.LevelSize) + x] = (byte)colony.mUID;
+                    mask[(y * Level.MapSize) + x] = (byte)colony.mUID;
                 }
             }
         }
         
-        byte[] alphaChannel = new byte[Level.LevelSize*Level.LevelSize];
+        byte[] alphaChannel = new byte[Level.MapSize*Level.MapSize];
         for (int i = 0; i < mask.Length; i++)
         {
             if (mask[i] != 255)
@@ -901,8 +901,8 @@ public class Colony
 
         if (Colony.ColonyBlur == true)
         {
-            byte[] workingMemory = new byte[Level.LevelSize*Level.LevelSize];
-            MapEffectManager.GaussianBlurFast(alphaChannel, workingMemory, Level.LevelSize); 
+            byte[] workingMemory = new byte[Level.MapSize*Level.MapSize];
+            MapEffectManager.GaussianBlurFast(alphaChannel, workingMemory, Level.MapSize); 
         }
         
         return alphaChannel;

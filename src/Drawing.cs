@@ -137,7 +137,18 @@ public partial class Drawing : IDisposable
 		Texture,
 		SolidPremultiplyPurple,
 		SolidPremultiply,
+
+		//	Texture preview modes (game.cs): Detect shows alpha against purple, Blur draws it plain
+		Detect = SolidPremultiplyPurple,
+		Blur = SolidPremultiply,
 	}
+
+	/// <summary>
+	/// Texture indexes (ResourceManager.Textures) under the names the menu panels draw with. The
+	/// Rect draws sample the texture centre, so the soft circle gives a solid fill.
+	/// </summary>
+	public enum Sprites { GuiBackground = (int)ResourceManager.Textures.UISoftCircle }
+	public enum Tags { Solid = (int)ResourceManager.Textures.UISoftCircle }
 
 	/// <summary>
 	/// Quad capacity a new batched layer batch starts with; batches grow through Extend when full.

@@ -410,7 +410,7 @@ public class Entity : Mob
                     if (mAIGroup.mAIGroupTracker != null)
                     {
                         // Individual
-                        Colony.Tracker tracker = mAIGroup.mAIGroupTracker;
+                        AIGroupTracker tracker = mAIGroup.mAIGroupTracker;
                         int groupMax = Colony.GroupSizeMax;
                         int floraMax = mParentFlora.mSpawnMax;
                         int colonyMax = tracker.mSpawnMax;

@@ -190,8 +190,8 @@ public class Flora : Entity
 			App.sMobPrototypeManager.GetPrototype(mCustomLeafTypeName, out prototype, true);
 			if (prototype != null)
 			{
-				mLeafType = prototype;
-				App.sSpriteManager.GetSpriteDef(prototype.Sprite, out mSpriteDef);
+				mLeafType = (Entity)prototype;
+				App.sSpriteManager.GetSpriteDef(mLeafType.Sprite, out mSpriteDef);
 			}
 			else
 			{
@@ -388,7 +388,7 @@ public class Flora : Entity
 					// Spawning stops once SpawnTotal is reached; a SpawnTotal of 0 means no limit.
 					// The while loop catches up on several missed intervals after a long frame; a
 					// spawn rate of zero or less would never exit.
-					if (mSpecies.Spawner  && App.sGame.mDevExecutionState == Game.ExecutionStates.Running && (mSpecies.SpawnTotal == 0 || (mSpawnTotalCount < mSpecies.SpawnTotal)))
+					if (mSpecies.Spawner  && App.sGame.mDevExecutionState == Game.DevExecutionStates.Play && (mSpecies.SpawnTotal == 0 || (mSpawnTotalCount < mSpecies.SpawnTotal)))
 					{
 						mSpawnTimer -= time;
 						while (mSpawnTimer < 0)
@@ -950,7 +950,7 @@ public class Flora : Entity
 			if (leafPoint.mParent!=null)
 			{
 				// Pushes the parent branch opposite the leaf direction, as a recoil.
-				leafPoint.mParent.AddForce(new Vector2(Mathf.Sin(leafPoint.mCurrentAngle + Mathf.kPI), -Mathf.Cos(leafPoint.mCurrentAngle + Mathf.kPI)) * App.sRandom.Randf(10));
+				leafPoint.mParent.AddForce(new Vector2(Mathf.Sin(leafPoint.mCurrentAngle + Mathf.kPI), -Mathf.Cos(leafPoint.mCurrentAngle + Mathf.kPI)) * App.sRandom.Randf(10), false);
 			}
 
 			int particles = App.sRandom.Range((int)mSpecies.SpawnParticleCountRange.x, (int)mSpecies.SpawnParticleCountRange.y);

@@ -116,7 +116,7 @@ public class GuiButton : GuiComponent
 
 		// The draw call takes a centre point, so half the size is added to the corner. The height
 		// is drawn 10% taller than Rect.
-		App.sDrawing.RectRounded(Drawing.Layers.GuiButton,
+		App.sDrawing.RectRounded((int)ResourceManager.Textures.UISoftCircle,
                                  parent.Rect.Position + Rect.Position + Rect.Size / 2.0f,
                                  Rect.Size.x,
                                  Rect.Size.y + (Rect.Size.y * 0.1f),

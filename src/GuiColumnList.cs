@@ -1,4 +1,3 @@
-using PlayStationHighLevel;
 using Tuna;
 using ZalsaLix;
 using System.Collections.Generic;

@@ -114,7 +114,7 @@ public class GuiList : GuiComponent
 
         if (HasBorder)
         {            
-            App.sDrawing.Rect(Drawing.Layers.GuiButtonTop, parent.Rect.Position + Rect.Position + Rect.Size / 2.0f, Rect.Size.x, Rect.Size.y, 0.025f, button_colour);
+            App.sDrawing.Rect((int)ResourceManager.Textures.UISoftCircle, parent.Rect.Position + Rect.Position + Rect.Size / 2.0f, Rect.Size.x, Rect.Size.y, 0.025f, button_colour);
         }
         
         if(m_ClipView)
@@ -222,8 +222,8 @@ public class GuiList : GuiComponent
             Color sliderColour = Color.white;
             sliderColour.a = 0.5f;
             sliderColour.a *= parent.Alpha;
-            App.sDrawing.Rect(Drawing.Layers.GuiScrollBar, parent.Rect.Position + barContainer.Position + barContainer.Size / 2f, barContainer.Size.x, barContainer.Size.y, 0.025f, containerColour);
-            App.sDrawing.Rect(Drawing.Layers.GuiScrollBar, parent.Rect.Position + barSlider.Position + barSlider.Size / 2f, barSlider.Size.x, barSlider.Size.y, 0.025f, sliderColour);
+            App.sDrawing.Rect((int)ResourceManager.Textures.UISoftCircle, parent.Rect.Position + barContainer.Position + barContainer.Size / 2f, barContainer.Size.x, barContainer.Size.y, 0.025f, containerColour);
+            App.sDrawing.Rect((int)ResourceManager.Textures.UISoftCircle, parent.Rect.Position + barSlider.Position + barSlider.Size / 2f, barSlider.Size.x, barSlider.Size.y, 0.025f, sliderColour);
         }
     }
     

@@ -35,16 +35,16 @@ public class GuiMapButton : GuiButton
 		}
 
 		button_colour.a *= parent.Alpha;
-		App.sDrawing.Sprite(Drawing.Layers.GuiButton, parent.Rect.Position + Rect.Position + Rect.Size / 2.0f, Rect.Size.x, button_colour);
+		App.sDrawing.Sprite((int)ResourceManager.Textures.UISoftCircle, parent.Rect.Position + Rect.Position + Rect.Size / 2.0f, Rect.Size.x, button_colour);
 
-        // The highlight is a full-opacity sprite at twice the button width, drawn on the text
-        // layer so it sits above the button.
+        // The highlight is a full-opacity outline ring at twice the button width, drawn after the
+        // button so it sits above it.
         if (m_Highlight)
         {
             Color highlight_colour = new Color(1, 1, 1, 1);
             highlight_colour.a *= parent.Alpha;
 
-            App.sDrawing.Sprite(Drawing.Layers.GuiText, parent.Rect.Position + Rect.Position + Rect.Size / 2.0f, Rect.Size.x * 2.0f, highlight_colour);
+            App.sDrawing.Sprite((int)ResourceManager.Textures.UIOutline, parent.Rect.Position + Rect.Position + Rect.Size / 2.0f, Rect.Size.x * 2.0f, highlight_colour);
         }
         
         App.sDrawing.SetLayer(Drawing.Layers.GuiText);

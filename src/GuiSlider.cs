@@ -77,7 +77,7 @@ public class GuiSlider : GuiComponent
         button_colour.a *= parent.Alpha;
         slider_colour.a *= parent.Alpha;
         
-        App.sDrawing.Rect(Drawing.Layers.GuiButton,
+        App.sDrawing.Rect((int)ResourceManager.Textures.UISoftCircle,
                           parent.Rect.Position + Rect.Position + Rect.Size / 2.0f,
                           Rect.Size.x,
                           Rect.Size.y + (Rect.Size.y * 0.1f),
@@ -89,7 +89,7 @@ public class GuiSlider : GuiComponent
         Vector2 pos = parent.Rect.Position + Rect.Position;
         pos.x += Rect.Size.x * Value / 2.0f;
         pos.y += Rect.Size.y / 2.0f;
-        App.sDrawing.Rect(Drawing.Layers.GuiButton, pos, Rect.Size.x * Value, Rect.Size.y + (Rect.Size.y * 0.1f), slider_colour);            
+        App.sDrawing.Rect((int)ResourceManager.Textures.UISoftCircle, pos, Rect.Size.x * Value, Rect.Size.y + (Rect.Size.y * 0.1f), slider_colour);            
         
         App.sDrawing.SetLayer(Drawing.Layers.GuiText);
         

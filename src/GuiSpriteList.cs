@@ -30,7 +30,7 @@ public class GuiSpriteList : GuiList
 
         if (HasBorder)
         {            
-            App.sDrawing.Rect(Drawing.Layers.GuiButtonTop, parent.Rect.Position + Rect.Position + Rect.Size / 2.0f, Rect.Size.x, Rect.Size.y, 0.025f, button_colour);
+            App.sDrawing.Rect((int)ResourceManager.Textures.UISoftCircle, parent.Rect.Position + Rect.Position + Rect.Size / 2.0f, Rect.Size.x, Rect.Size.y, 0.025f, button_colour);
         }
         
         if(ClipView)

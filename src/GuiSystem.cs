@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using PlayStationHighLevel;
 using Tuna;
 using ZalsaLix;
 
@@ -18,7 +17,14 @@ public class GuiSystem
         TouchDown,
         TouchUp,
         TouchMove,
-        TouchCancel
+        TouchCancel,
+
+        /// <summary>
+        /// The names panels wait for a button press under: all are ButtonDown, whose value
+        /// carries the pressed button's id.
+        /// </summary>
+        ComponentAction = ButtonDown, FocusReleased = ButtonDown, Button = ButtonDown,
+        ButtonPressed = ButtonDown, Action = ButtonDown, KeyDown = ButtonDown
     };
 
     private List<GuiPanel> m_Panels = new List<GuiPanel>();

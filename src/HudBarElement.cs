@@ -100,9 +100,9 @@ internal class HudBarElement : HudElement
 			App.sDrawing.SetLayer(Drawing.Layers.HudBackground);
 		}
 
-		App.sDrawing.Rect(Drawing.Layers.Gui, lOffset, ElementWidth, lTextHeight, HUD_PANEL_BORDER, lColour);
+		App.sDrawing.Rect((int)ResourceManager.Textures.UISoftCircle, lOffset, ElementWidth, lTextHeight, HUD_PANEL_BORDER, lColour);
 
-		App.sDrawing.Rect(Drawing.Layers.Gui, lOffset + new Vec2(0.0f, lTextHeight / 4.0f * 3.0f / 2.0f), ElementWidth, lTextHeight / 4.0f, HUD_PANEL_BORDER, lColour);
+		App.sDrawing.Rect((int)ResourceManager.Textures.UISoftCircle, lOffset + new Vec2(0.0f, lTextHeight / 4.0f * 3.0f / 2.0f), ElementWidth, lTextHeight / 4.0f, HUD_PANEL_BORDER, lColour);
 
 		Color lTextColour = m_BarLabelColour;
 		lTextColour.a *= FadeAlpha;
@@ -152,8 +152,8 @@ internal class HudBarElement : HudElement
 				App.sDrawing.SetLayer(Drawing.Layers.HudForeground);
 			}
 
-			App.sDrawing.RectRounded(Drawing.Layers.Gui, lBarCenter, lDimension.x, lDimension.y, lBackgroundColour);
-			App.sDrawing.RectRounded(Drawing.Layers.GuiOverlay, lBarCenter, lDimension.x, lDimension.y, lBorderColour);
+			App.sDrawing.RectRounded((int)ResourceManager.Textures.UISoftCircle, lBarCenter, lDimension.x, lDimension.y, lBackgroundColour);
+			App.sDrawing.RectRounded((int)ResourceManager.Textures.UIOutline, lBarCenter, lDimension.x, lDimension.y, lBorderColour);
 
 			// Max bar
 			if (lPotentialPercentage > 0.0f)
@@ -177,7 +177,7 @@ internal class HudBarElement : HudElement
 				}
 
 				// Draw Max bar
-				App.sDrawing.RectRounded(Drawing.Layers.Gui, lBarCenter, lDimension.x, lDimension.y, lPercentageColour);
+				App.sDrawing.RectRounded((int)ResourceManager.Textures.UISoftCircle, lBarCenter, lDimension.x, lDimension.y, lPercentageColour);
 
 				// Restore back to the background centre
 				lBarCenter = lPercentageLeft;
@@ -189,7 +189,7 @@ internal class HudBarElement : HudElement
 			lBarCenter.x += (lDimension.x * lPercentage) / 2.0f;
 			lDimension.x *= lPercentage;
 
-			App.sDrawing.RectRounded(Drawing.Layers.Gui, lBarCenter, lDimension.x, lDimension.y, lBarColour);
+			App.sDrawing.RectRounded((int)ResourceManager.Textures.UISoftCircle, lBarCenter, lDimension.x, lDimension.y, lBarColour);
 
 			if (m_ShowValues == true)
 			{

@@ -222,7 +222,7 @@ public class HudChatter
 			{
 				Color imageColour = Color.white;
 				imageColour.a = m_Transition.Alpha();
-				App.sDrawing.GuiImage((uint)m_ImageResource.mId, new Vector2(where.x - (size.x - m_ImageWidth)/2, where.y), m_ImageWidth, m_PanelHeight, imageColour);
+				App.sDrawing.GuiImage(m_ImageResource.mId, new Vector2(where.x - (size.x - m_ImageWidth)/2, where.y), m_ImageWidth, m_PanelHeight, imageColour);
 			}
 			
 			App.sDrawing.Rect(76, new Vector2(where.x - (size.x - m_ImageWidth)/2, where.y), m_ImageWidth, size.y, OUTLINE_BORDER, outlineCol);

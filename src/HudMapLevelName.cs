@@ -54,11 +54,11 @@ internal class HudMapLevelName : HudElement
 			lOffset.x += ElementWidth / 2.0f;
 			lOffset.y += lHeight / 2.0f;
 
-			App.sDrawing.Rect(Drawing.Layers.Gui, lOffset, ElementWidth, lHeight, HUD_PANEL_BORDER, lColour);
+			App.sDrawing.Rect((int)ResourceManager.Textures.UISoftCircle, lOffset, ElementWidth, lHeight, HUD_PANEL_BORDER, lColour);
 
 			// Thin strip a quarter of the panel height, offset down by 3/8 of the height so it
 			// sits along the lower part of the panel.
-			App.sDrawing.Rect(Drawing.Layers.Gui, lOffset + new Vec2(0.0f, lHeight / 4.0f * 3.0f / 2.0f), ElementWidth, lHeight / 4.0f, HUD_PANEL_BORDER, lColour);
+			App.sDrawing.Rect((int)ResourceManager.Textures.UISoftCircle, lOffset + new Vec2(0.0f, lHeight / 4.0f * 3.0f / 2.0f), ElementWidth, lHeight / 4.0f, HUD_PANEL_BORDER, lColour);
 		}
 
 		Color lTextColour = Color.white;

@@ -6,9 +6,6 @@ using Color = ZalsaLix.Color;
 using Vector2 = ZalsaLix.Vector2;
 using Vector3 = ZalsaLix.Vector3;
 
-using TT    = Tuna.TT;
-using TTArg = Tuna.TTArg;
-using TTMsg = Tuna.TTMsg;
 
 public class LevelMapPanel : GuiPanel
 {

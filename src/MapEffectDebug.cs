@@ -59,8 +59,8 @@ public class MapEffectDebug : MapEffect
 		PolyUtils.AddTexturedQuad(quadVertices, quadUVs, ref v, Vector3.zero, new Vector3(TextureSize, TextureSize, 0.0f), Vector2.zero, Vector2.one);
 
 		quadVertexBuffer = new VertexBuffer(4,
-			VertexFormat.Float3,
-			VertexFormat.Float2);
+			Sce.PlayStation.Core.Graphics.VertexFormat.Float3,
+			Sce.PlayStation.Core.Graphics.VertexFormat.Float2);
 		quadVertexBuffer.SetVertices(0, quadVertices);
 		quadVertexBuffer.SetVertices(1, quadUVs);
 

@@ -176,8 +176,8 @@ public class MapEffectDistanceField : MapEffect
 		PolyUtils.AddTexturedQuad(quadVertices, quadUVs, ref v, new Vector3(-TextureSize, -TextureSize, 0.0f), new Vector3(TextureSize * 3, TextureSize * 3, 0.0f), Vector2.one * -1.0f, Vector2.one * 3.0f);
 
 		quadVertexBuffer = new VertexBuffer(4,
-			VertexFormat.Float3,
-			VertexFormat.Float2);
+			Sce.PlayStation.Core.Graphics.VertexFormat.Float3,
+			Sce.PlayStation.Core.Graphics.VertexFormat.Float2);
 		quadVertexBuffer.SetVertices(0, quadVertices);
 		quadVertexBuffer.SetVertices(1, quadUVs);
 
@@ -443,7 +443,7 @@ public class MapEffectDistanceField : MapEffect
 
 		textureBuffer.SetPixels(0, texture1Buffer);
 
-		MapEffectManager.LoadBgFg(ref textureBackground, ref textureForeground, mBgTextureName, mFgTextureName, mBgColour, mFgColour, mTintTextures);
+		MapEffectManager.LoadBgFg(ref textureBackground, ref textureForeground, mBgTextureName, mFgTextureName, mBgColour, mFgColour, mTintTextures, mTintTextures);
 
 		MapEffectManager.CreateColonyTextures(ref textureColonyIndex, ref textureColonyColour, TextureSize);
 	}

@@ -108,8 +108,8 @@ public class MapEffectManager : IDisposable
 			{
 				string effectType = Enum.GetName(typeof(Types), mMapEffectType);
 				// The effect class is found by name: "MapEffect" followed by the enum name, such
-				// as MapEffectClassic, with no namespace. Renaming either one breaks the lookup.
-				mCurrentEffect = Activator.CreateInstance(Type.GetType("MapEffect" + effectType)) as MapEffect;
+				// as MapEffectClassic, global or in ZalsaLix. Renaming either one breaks the lookup.
+				mCurrentEffect = Activator.CreateInstance(Type.GetType("MapEffect" + effectType) ?? Type.GetType("ZalsaLix.MapEffect" + effectType)) as MapEffect;
 				mCurrentEffect.Initialise();
 			}
 			else

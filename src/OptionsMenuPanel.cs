@@ -51,7 +51,7 @@ public class OptionsMenuPanel : GuiPanel
         App.sDrawing.SetLayer(Drawing.Layers.GuiBackground);
         // Background strip from full half-alpha on the left to clear on the right, scaled by the
         // panel's current Alpha so it fades with the menu.
-        App.sDrawing.RectColLR(Textures.Tuna,
+        App.sDrawing.RectColLR((int)ResourceManager.Textures.UISoftCircle,
             Rect.Position + new Vector2(0.4f, 0.1f), 0.8f, 0.1f,
             new Color(1.0f, 1.0f, 1.0f, 0.5f * Alpha), new Color(1.0f, 1.0f, 1.0f, 0.0f));
     }

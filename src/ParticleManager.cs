@@ -145,7 +145,7 @@ public class ParticleManager
         particle.ActivatePulseLaser(source, sourceRawElement, offset, leaf);
 	}
 	
-	public void AddPulseLaser(Entity source, SpriteInstance.RawElement sourceRawElement, ZalsaLix.Vector2 offset, Entity target, SpriteInstance.RawElement targetRawElement)
+	public void AddPulseLaser(Entity source, SpriteInstance.RawElement sourceRawElement, ZalsaLix.Vector2 offset, Entity target, SpriteInstance.RawElement targetRawElement = null)
 	{
 		Particle particle = new Particle();
 		

@@ -1,9 +1,8 @@
 using System;
 using ZalsaLix;
 using SP = Sce.PlayStation.Core;
-using TT = Tuna.TTUtil;
+using TT = Tuna.TTUtils;
 using TTMath = Tuna.TTMathf;
-using TTDraw = Tuna.TTDraw;
 using TTDebug = Tuna.TTDebug;
 using Tuna;
 using Sce.PlayStation.Core.Environment;

@@ -463,7 +463,7 @@ public class PlayerShip : Vehicle
         for(int i = 0; i < mSpriteDef.mLayers.Count; i++)
         {
             SpriteDef.Layer l = mSpriteDef.mLayers[i];
-            if(l.Type == SpriteDef.Layer.Types.Normal)
+            if(l.Type == SpriteDef.ElementTypes.Wings)
             {
                 // Only the first Normal layer is animated, and only if it uses AngleWithSpeed.
                 if(l.Animation != SpriteDef.ElementAnimations.AngleWithSpeed)

@@ -67,7 +67,7 @@ public class ProgressMenuPanel : GuiPanel
         App.sDrawing.SetLayer(Drawing.Layers.GuiBackground);
         // Same half-alpha strip as the options panel, scaled by Alpha so it follows the sub-panel
         // dimming.
-        App.sDrawing.RectColLR(Textures.Tuna,
+        App.sDrawing.RectColLR((int)ResourceManager.Textures.UISoftCircle,
             Rect.Position + new Vector2(0.4f, 0.1f), 0.8f, 0.1f,
             new Color(1.0f, 1.0f, 1.0f, 0.5f * Alpha), new Color(1.0f, 1.0f, 1.0f, 0.0f));
     }

@@ -703,7 +703,7 @@ public class ResourceManager : IDisposable
             App.sTextureGenerator.Reset();
             TTScript.ReadSettings(App.sTextureGenerator, textureSettings);
             App.sTextureGenerator.ConvertCoordinates();
-            buffer = App.sTextureGenerator.Generate();
+            buffer = App.sTextureGenerator.Generate(true);
         }
         else
         {

@@ -62,7 +62,7 @@ public class Seedling : Vehicle
 		for(int i = 0; i < mSpriteDef.mLayers.Count; i++)
 		{
 			SpriteDef.Layer layerDef = mSpriteDef.mLayers[i];
-			if (layerDef.Type != SpriteDef.Layer.Types.Element)
+			if (layerDef.Type != SpriteDef.ElementTypes.Wings)
 				continue;
 			// Only the first element layer is checked. If it is not a wing layer, no later layer
 			// is searched.
@@ -94,7 +94,7 @@ public class Seedling : Vehicle
 		// such layer. Range is tested on squared distance so no square root is needed.
 		Vector2 attackPosition = (bodyLayer != null) ? mSpriteInstance.GetTransformedPoint(bodyLayer.mRawElements[0], noseYXOffset , mPosition, Scale, VisiblePitch) : mPosition;
 		
-		Entity target = FindAttackTarget(attackPosition, attackRange2, Entity.TargetOptions.Artifacts | Entity.TargetOptions.Player);
+		Entity target = (Entity)FindAttackTarget(attackPosition, attackRange2, Entity.TargetOptions.Artifacts | Entity.TargetOptions.Player);
 
 		if (target != null)
 		{

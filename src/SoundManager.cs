@@ -438,3 +438,318 @@ public class SoundDefinition
 		}
 	}
 }
+
+/// <summary>
+/// Owns the sample, sound, music and music group definitions read from Sounds.cfg, plays sounds by
+/// name and one streamed music group at a time. One global fade scales both sound and music, so
+/// menus can fade the game out and wait for IsFadeOutComplete.
+/// </summary>
+public class SoundManager : IDisposable
+{
+	private const float FADE_SPEED = 0.75f;
+
+	private Dictionary<string, SampleDefinition> m_SampleDefinitions = new Dictionary<string, SampleDefinition>(StringComparer.OrdinalIgnoreCase);
+	private Dictionary<string, MusicDefinition> m_MusicDefinitions = new Dictionary<string, MusicDefinition>(StringComparer.OrdinalIgnoreCase);
+	private Dictionary<string, SoundDefinition> m_SoundDefinitions = new Dictionary<string, SoundDefinition>(StringComparer.OrdinalIgnoreCase);
+	private Dictionary<string, MusicGroup> m_MusicGroups = new Dictionary<string, MusicGroup>(StringComparer.OrdinalIgnoreCase);
+
+	private FadeHelper m_Fade = new FadeHelper(FadeHelper.Transition.EaseOut, FadeHelper.Transition.EaseIn, FADE_SPEED);
+
+	private MusicGroup m_StreamGroup;
+	private int m_StreamIndex;
+	private bool m_StreamPaused;
+	private Bgm m_Bgm;
+	private BgmPlayer m_BgmPlayer;
+
+	/// <summary>
+	/// Player setting for sound effects, 0 to 1.
+	/// </summary>
+	public float MasterVolume { get; set; }
+	/// <summary>
+	/// Player setting for music, 0 to 1.
+	/// </summary>
+	public float MusicMasterVolume { get; set; }
+	/// <summary>
+	/// Mix levels from MixerVolume.InternalSound / InternalMusic, applied under the player settings.
+	/// </summary>
+	public float InternalSoundVolume { get; set; }
+	public float InternalMusicVolume { get; set; }
+
+	/// <summary>
+	/// Scale for every sound voice: master volume times the internal mix times the global fade.
+	/// </summary>
+	public float Volume { get { return MasterVolume * InternalSoundVolume * m_Fade.Alpha(); } }
+	private float MusicVolume { get { return MusicMasterVolume * InternalMusicVolume * m_Fade.Alpha(); } }
+
+	public SoundManager()
+	{
+		MasterVolume = 1f;
+		MusicMasterVolume = 1f;
+		InternalSoundVolume = 1f;
+		InternalMusicVolume = 1f;
+
+		m_Fade.FadeIn();
+		m_Fade.SetAlpha(1f);
+	}
+
+	/// <summary>
+	/// Loads Sounds.cfg. Samples and music tracks are read first, because sound definitions and
+	/// music groups look them up by name in their Setup.
+	/// </summary>
+	public void InitialiseApp()
+	{
+		App.sGlobalParser.Load("/Application/Settings/Sounds.cfg", false);
+
+		TTSetting node;
+		if (TTScript.GetIfExists("Sound.Samples", out node) && node.Count > 0)
+		{
+			foreach (KeyValuePair<string, TTSetting> kvp in node.Settings)
+			{
+				SampleDefinition sample_def = new SampleDefinition(kvp.Key, kvp.Value.String);
+				sample_def.m_Sound = new Sound(sample_def.Filename);
+				m_SampleDefinitions[kvp.Key] = sample_def;
+			}
+		}
+		if (TTScript.GetIfExists("Sound.Music", out node) && node.Count > 0)
+		{
+			foreach (KeyValuePair<string, TTSetting> kvp in node.Settings)
+			{
+				m_MusicDefinitions[kvp.Key] = new MusicDefinition(kvp.Key, kvp.Value.String);
+			}
+		}
+		if (TTScript.GetIfExists("Sound.Definitions", out node) && node.Count > 0)
+		{
+			foreach (KeyValuePair<string, TTSetting> kvp in node.Settings)
+			{
+				SoundDefinition sound_def = new SoundDefinition(kvp.Key);
+				TTScript.ReadSettings(sound_def, kvp.Value);
+				sound_def.Setup(this);
+				m_SoundDefinitions[kvp.Key] = sound_def;
+			}
+		}
+		if (TTScript.GetIfExists("Sound.MusicGroups", out node) && node.Count > 0)
+		{
+			foreach (KeyValuePair<string, TTSetting> kvp in node.Settings)
+			{
+				MusicGroup group = new MusicGroup(kvp.Key);
+				TTScript.ReadSettings(group, kvp.Value);
+				group.Setup(this);
+				m_MusicGroups[kvp.Key] = group;
+			}
+		}
+	}
+
+	public SampleDefinition GetSampleDefinition(string name)
+	{
+		SampleDefinition sample_def;
+		m_SampleDefinitions.TryGetValue(name, out sample_def);
+		return sample_def;
+	}
+
+	public MusicDefinition GetMusicDefinition(string name)
+	{
+		MusicDefinition music_def;
+		m_MusicDefinitions.TryGetValue(name, out music_def);
+		return music_def;
+	}
+
+	/// <summary>
+	/// Plays the named sound definition. Returns the voice, which callers keep for looping sounds
+	/// so they can Stop it, or null when the name is unknown or the voice limit refuses it.
+	/// </summary>
+	public SoundVoice Play(string name, float volume = 1f, float pan = 0f, bool loop = false, bool override_fade = false)
+	{
+		SoundDefinition sound_def;
+		if (name == null || m_SoundDefinitions.TryGetValue(name, out sound_def) == false)
+		{
+			TTDebug.Warning("SoundManager.Play: Sound not defined: " + name);
+			return null;
+		}
+		return sound_def.Play(volume, pan, loop, override_fade);
+	}
+
+	/// <summary>
+	/// Streams the named music group, replacing any current stream. A group of one track loops it;
+	/// otherwise a track that ends is followed by another from the group picked at random. The
+	/// first track is random too, unless play_first asks for the group's first track.
+	/// </summary>
+	public void PlayStreamGroup(string name, bool play_first = false)
+	{
+		MusicGroup group;
+		if (m_MusicGroups.TryGetValue(name, out group) == false || group.MusicDefinitions.Length == 0)
+		{
+			TTDebug.Warning("SoundManager.PlayStreamGroup: Music group not defined: " + name);
+			return;
+		}
+
+		StopStream();
+		m_StreamGroup = group;
+		int count = group.MusicDefinitions.Length;
+		StartStream(play_first || count == 1 ? 0 : App.sRandom.Rand(count));
+	}
+
+	private void StartStream(int index)
+	{
+		ReleaseStream();
+
+		m_StreamIndex = index;
+		MusicDefinition music_def = m_StreamGroup.MusicDefinitions[index];
+		if (music_def == null)
+		{
+			return;
+		}
+
+		m_Bgm = new Bgm(music_def.Filename);
+		m_BgmPlayer = m_Bgm.CreatePlayer();
+		m_BgmPlayer.Loop = m_StreamGroup.MusicDefinitions.Length == 1;
+		m_BgmPlayer.Volume = MusicVolume;
+		m_BgmPlayer.Play();
+	}
+
+	private void ReleaseStream()
+	{
+		if (m_BgmPlayer != null)
+		{
+			m_BgmPlayer.Stop();
+			m_BgmPlayer.Dispose();
+			m_BgmPlayer = null;
+		}
+		if (m_Bgm != null)
+		{
+			m_Bgm.Dispose();
+			m_Bgm = null;
+		}
+	}
+
+	public void PauseStream()
+	{
+		m_StreamPaused = true;
+		if (m_BgmPlayer != null)
+		{
+			m_BgmPlayer.Pause();
+		}
+	}
+
+	public void ResumeStream()
+	{
+		m_StreamPaused = false;
+		if (m_BgmPlayer != null)
+		{
+			m_BgmPlayer.Resume();
+		}
+	}
+
+	public void StopStream()
+	{
+		ReleaseStream();
+		m_StreamGroup = null;
+		m_StreamPaused = false;
+	}
+
+	public void PauseAllVoices()
+	{
+		foreach (SoundDefinition sound_def in m_SoundDefinitions.Values)
+		{
+			sound_def.PauseAllVoices();
+		}
+	}
+
+	public void ResumeAllVoices()
+	{
+		foreach (SoundDefinition sound_def in m_SoundDefinitions.Values)
+		{
+			sound_def.ResumeAllVoices();
+		}
+	}
+
+	public void StopAllVoices()
+	{
+		foreach (SoundDefinition sound_def in m_SoundDefinitions.Values)
+		{
+			sound_def.StopAllVoices();
+		}
+	}
+
+	/// <summary>
+	/// Starts the global fade back up to full volume.
+	/// </summary>
+	public void FadeIn()
+	{
+		m_Fade.FadeIn();
+	}
+
+	/// <summary>
+	/// Starts the global fade down to silence; IsFadeOutComplete reports when it is there.
+	/// </summary>
+	public void FadeOut()
+	{
+		m_Fade.FadeOut();
+	}
+
+	public bool IsFadeOutComplete()
+	{
+		return m_Fade.IsFadingOut() && m_Fade.IsComplete();
+	}
+
+	/// <summary>
+	/// Called when a level is cleaned up, just before its voices and stream stop. A game left mid
+	/// fade (quit from a menu or popup) is put back at full volume, so the menus that follow are
+	/// heard.
+	/// </summary>
+	public void DisposeGame()
+	{
+		m_Fade.FadeIn();
+		m_Fade.SetAlpha(1f);
+	}
+
+	/// <summary>
+	/// Runs the global fade, every voice (fades, finished voices) and the stream: its volume
+	/// follows the fade, and a finished track moves on to the next of its group.
+	/// </summary>
+	public void Update(float time)
+	{
+		m_Fade.Update(time);
+
+		foreach (SoundDefinition sound_def in m_SoundDefinitions.Values)
+		{
+			sound_def.Update(time);
+		}
+
+		if (m_BgmPlayer != null)
+		{
+			m_BgmPlayer.Volume = MusicVolume;
+
+			if (m_StreamPaused == false && m_BgmPlayer.Status == BgmStatus.Stopped)
+			{
+				int count = m_StreamGroup.MusicDefinitions.Length;
+				int index = m_StreamIndex;
+				if (count > 1)
+				{
+					// Never repeats the track that just ended.
+					do
+					{
+						index = App.sRandom.Rand(count);
+					} while (index == m_StreamIndex);
+				}
+				StartStream(index);
+			}
+		}
+	}
+
+	public void Dispose()
+	{
+		StopAllVoices();
+		StopStream();
+
+		foreach (SampleDefinition sample_def in m_SampleDefinitions.Values)
+		{
+			if (sample_def.m_Sound != null)
+			{
+				sample_def.m_Sound.Dispose();
+				sample_def.m_Sound = null;
+			}
+		}
+		m_SampleDefinitions.Clear();
+		m_SoundDefinitions.Clear();
+	}
+}

@@ -118,7 +118,7 @@ public class SpriteInstance
 			RawLayer rawLayer = mRawLayers[i];
 
 			// Disabled layers keep their elements but draw nothing.
-			if (rawLayer.mMode == SpriteDef.LayerModes.Disable)
+			if (rawLayer.mMode == SpriteDef.LayerModes.Disabled)
 				continue;
 
 			RawElement rawElement;
@@ -151,7 +151,7 @@ public class SpriteInstance
 						// hotspot as given and turns by +mAngle.
 						finalSpritePosition = spritePosition;
 
-						if (rawElement.mElement.HotspotMode != SpriteDef.HotspotModes.Off)
+						if (rawElement.mElement.HotspotMode != SpriteDef.HotspotModes.None)
 						{
 							finalSpritePosition.x *= aspect_ratio;
 						
@@ -177,7 +177,7 @@ public class SpriteInstance
 						
 						// The mirrored copy negates the hotspot's x and the angle, so the two
 						// wings are symmetric about the sprite's y axis.
-						if (rawElement.mElement.HotspotMode != SpriteDef.HotspotModes.Off)
+						if (rawElement.mElement.HotspotMode != SpriteDef.HotspotModes.None)
 						{
 							finalSpritePosition = spritePosition;
 							finalSpritePosition.x *= aspect_ratio;
@@ -222,7 +222,7 @@ public class SpriteInstance
 
 						finalSpritePosition = spritePosition;
 
-						if (rawElement.mElement.HotspotMode != SpriteDef.HotspotModes.Off)
+						if (rawElement.mElement.HotspotMode != SpriteDef.HotspotModes.None)
 						{
 							finalSpritePosition.x *= aspect_ratio;
 						
@@ -266,7 +266,7 @@ public class SpriteInstance
 
 						finalSpritePosition = spritePosition;
 
-						if (rawElement.mElement.HotspotMode != SpriteDef.HotspotModes.Off)
+						if (rawElement.mElement.HotspotMode != SpriteDef.HotspotModes.None)
 						{
 							finalSpritePosition.x *= aspect_ratio;
 						
@@ -298,7 +298,7 @@ public class SpriteInstance
 							
 							finalSpritePosition = spritePosition;
 							
-							if (rawElement.mElement.HotspotMode != SpriteDef.HotspotModes.Off)
+							if (rawElement.mElement.HotspotMode != SpriteDef.HotspotModes.None)
 							{
 								finalSpritePosition.x *= aspect_ratio;
 							
@@ -355,7 +355,7 @@ public class SpriteInstance
 						
 						finalSpritePosition = spritePosition;
 
-						if (rawElement.mElement.HotspotMode != SpriteDef.HotspotModes.Off)
+						if (rawElement.mElement.HotspotMode != SpriteDef.HotspotModes.None)
 						{
 							finalSpritePosition.x *= aspect_ratio;
 						
@@ -406,7 +406,7 @@ public class SpriteInstance
 
 						finalSpritePosition = spritePosition;
 
-						if (rawElement.mElement.HotspotMode != SpriteDef.HotspotModes.Off)
+						if (rawElement.mElement.HotspotMode != SpriteDef.HotspotModes.None)
 						{
 							finalSpritePosition.x *= aspect_ratio;
 						
@@ -455,7 +455,7 @@ public class SpriteInstance
 						
 						finalSpritePosition = spritePosition;
 
-						if (rawElement.mElement.HotspotMode != SpriteDef.HotspotModes.Off)
+						if (rawElement.mElement.HotspotMode != SpriteDef.HotspotModes.None)
 						{
 							finalSpritePosition.x *= aspect_ratio;
 						
@@ -590,7 +590,7 @@ public class SpriteInstance
 				length = rawElement.mLength * spriteScale;
 				offset = rawElement.mOffset * spriteScale;
 				
-				if (rawElement.mElement.HotspotMode != SpriteDef.HotspotModes.Off)
+				if (rawElement.mElement.HotspotMode != SpriteDef.HotspotModes.None)
 				{
 					if (partIndex == 0)
 					{
@@ -638,7 +638,7 @@ public class SpriteInstance
 				length = rawElement.mLength * spriteScale;
 				offset = rawElement.mOffset * spriteScale;
 
-				if (rawElement.mElement.HotspotMode != SpriteDef.HotspotModes.Off)
+				if (rawElement.mElement.HotspotMode != SpriteDef.HotspotModes.None)
 				{
 					if (rawElement.mElement.HotspotMode == SpriteDef.HotspotModes.Absolute)
 					{
@@ -662,7 +662,7 @@ public class SpriteInstance
 				length = rawElement.mLength * spriteScale;
 				offset = rawElement.mOffset * spriteScale;
 
-				if (rawElement.mElement.HotspotMode != SpriteDef.HotspotModes.Off)
+				if (rawElement.mElement.HotspotMode != SpriteDef.HotspotModes.None)
 				{
 					if (partIndex == 0)
 					{
@@ -718,7 +718,7 @@ public class SpriteInstance
 				// Same blend as in Render, so the length used below is the extended one.
 				length = length * TTMathf.Abs(offset) + length * (1 - TTMathf.Abs(offset)) * extension;
 				
-				if (rawElement.mElement.HotspotMode != SpriteDef.HotspotModes.Off)
+				if (rawElement.mElement.HotspotMode != SpriteDef.HotspotModes.None)
 				{
 					if (rawElement.mElement.HotspotMode == SpriteDef.HotspotModes.Absolute)
 					{
@@ -744,7 +744,7 @@ public class SpriteInstance
 				
 				Vector2 dir = new Vector2(TTMathf.Sin(finalRotation - rawElement.mAngle), TTMathf.Cos(finalRotation - rawElement.mAngle)) * offset;
 				
-				if (rawElement.mElement.HotspotMode != SpriteDef.HotspotModes.Off)
+				if (rawElement.mElement.HotspotMode != SpriteDef.HotspotModes.None)
 				{
 					if (rawElement.mElement.HotspotMode == SpriteDef.HotspotModes.Absolute)
 					{
@@ -776,7 +776,7 @@ public class SpriteInstance
 				length = rawElement.mLength * spriteScale;
 				offset = rawElement.mOffset * spriteScale;
 				
-				if (rawElement.mElement.HotspotMode != SpriteDef.HotspotModes.Off)
+				if (rawElement.mElement.HotspotMode != SpriteDef.HotspotModes.None)
 				{
 					if (rawElement.mElement.HotspotMode == SpriteDef.HotspotModes.Absolute)
 					{

@@ -1,6 +1,4 @@
 using System;
-using Tuna.TTPluginTest;
-using Tuna.Framework;
 using Tuna;
 using ZalsaLix;
 

@@ -1,6 +1,5 @@
 using System;
 
-using Mobile;
 using Tuna;
 
 /// <summary>

@@ -221,7 +221,7 @@ public class Game
 			}
 			else if (mDevExecutionState == DevExecutionStates.TreeGrowth)
 			{
-				foreach (Mob mob in App.sMobManager.ActiveMobs)
+				foreach (Entity mob in App.sMobManager.ActiveMobs)
 				{
 					if (mob.IsFlora)
 					{

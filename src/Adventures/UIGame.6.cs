@@ -6,10 +6,7 @@ using Sce.PlayStation.Core.Input;
 using Sce.PlayStation.Core.Imaging;
 using Sce.PlayStation.HighLevel.UI;
 
-using Mobile;
-using TTModules;
 using ZalsaLix;
-using Mobile.Editor;
 
 namespace Adventures
 {
@@ -127,11 +124,6 @@ namespace Adventures
         }
 
         // ARTIFACTS
-
-        class ConfigHistoryItem
-        {
-            public int mIndex;
-        }
 
         /// <summary>
         /// Each button reads the name selected in its list. Every handler except Give returns early

@@ -23,6 +23,14 @@ namespace Tuna
         /// </summary>
         public const int ConsoleOutputLinesMax = 256;
 
+		/// <summary>
+		/// Profile slots for StartProfile (0 to 3). MapEffect is slot 0, the one Profile(string) reports on.
+		/// </summary>
+		public static class ProfileCat
+		{
+			public const int MapEffect = 0;
+		}
+
 		static TTScript sDebugScript;
 		static Stopwatch[] sStopwatches = new Stopwatch[4];
 		static long[] sLastTime = new long[4];

@@ -121,7 +121,7 @@ namespace ZalsaLix
             PolyUtils.AddTexturedQuad(quadVertices, quadUVs, ref vertexCount,
                 new Vector3(-512, -512, 0), new Vector3(512 * 3, 512 * 3, 0),
                 Vector2.one * -1, Vector2.one * 3);
-            quadVertexBuffer = new VertexBuffer(4, new VertexFormat[] { VertexFormat.Float3, VertexFormat.Float2 });
+            quadVertexBuffer = new VertexBuffer(4, new Sce.PlayStation.Core.Graphics.VertexFormat[] { Sce.PlayStation.Core.Graphics.VertexFormat.Float3, Sce.PlayStation.Core.Graphics.VertexFormat.Float2 });
             quadVertexBuffer.SetVertices(0, quadVertices);
             quadVertexBuffer.SetVertices(1, quadUVs);
             

@@ -1,0 +1,21 @@
+namespace ZalsaLix
+{
+	/// <summary>
+	/// Mutable 4D vector with lower-case fields; the type of four-value script settings.
+	/// </summary>
+	public struct Vector4
+	{
+		public float x;
+		public float y;
+		public float z;
+		public float w;
+
+		public Vector4(float x, float y, float z, float w)
+		{
+			this.x = x;
+			this.y = y;
+			this.z = z;
+			this.w = w;
+		}
+	}
+}

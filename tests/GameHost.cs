@@ -1,0 +1,130 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using Sce.PlayStation.Core.Environment;
+using Sce.PlayStation.Core.Input;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Runs the real program (AppMain.Main) once per test run on its own thread. Tests act at the
+/// frame's hand-over point, SystemEvents.CheckEvents, on the game thread.
+/// </summary>
+public static class GameHost
+{
+    private class Waiter
+    {
+        public Func<bool> mCondition;
+        public long mLastFrame;
+        public bool mMet;
+        public Exception mError;
+        public ManualResetEventSlim mDone = new ManualResetEventSlim();
+    }
+
+    private static readonly object sLock = new object();
+    private static readonly List<Waiter> sWaiters = new List<Waiter>();
+    private static long sFrame;
+    private static Exception sCrash;
+
+    static GameHost()
+    {
+        SystemEvents.FrameHook = OnFrame;
+        Thread thread = new Thread(() =>
+        {
+            try { AppMain.Main(new string[0]); }
+            catch (Exception e) { sCrash = e; }
+        }, 64 * 1024 * 1024);
+        thread.IsBackground = true;
+        thread.Start();
+    }
+
+    private static void OnFrame()
+    {
+        lock (sLock)
+        {
+            sFrame++;
+            for (int i = sWaiters.Count - 1; i >= 0; i--)
+            {
+                Waiter w = sWaiters[i];
+                try { w.mMet = w.mCondition(); }
+                catch (Exception e) { w.mError = e; }
+                if (w.mMet || w.mError != null || sFrame >= w.mLastFrame)
+                {
+                    sWaiters.RemoveAt(i);
+                    w.mDone.Set();
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// Checks the condition on the game thread once a frame; false when it is not met within
+    /// maxFrames.
+    /// </summary>
+    public static bool Until(Func<bool> condition, int maxFrames = 900)
+    {
+        Waiter w = new Waiter { mCondition = condition };
+        lock (sLock)
+        {
+            w.mLastFrame = sFrame + maxFrames;
+            sWaiters.Add(w);
+        }
+        while (!w.mDone.Wait(1000))
+        {
+            if (sCrash != null) throw new Exception("The game stopped", sCrash);
+        }
+        if (w.mError != null) throw new Exception("Failed on the game thread", w.mError);
+        return w.mMet;
+    }
+
+    public static T Do<T>(Func<T> action)
+    {
+        T result = default(T);
+        Until(() => { result = action(); return true; });
+        return result;
+    }
+
+    public static void Do(Action action)
+    {
+        Until(() => { action(); return true; });
+    }
+
+    public static void Frames(int count)
+    {
+        long end = -1;
+        Until(() => { if (end < 0) end = sFrame + count; return sFrame >= end; }, count + 2);
+    }
+
+    /// <summary>
+    /// App's private state, read the way the frame loop reads it.
+    /// </summary>
+    public static App.State AppState()
+    {
+        return (App.State)typeof(App).GetField("sState", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+    }
+
+    /// <summary>
+    /// A touch down then up at a point in the 0..1 GUI space (the device's centred coordinates
+    /// plus 0.5).
+    /// </summary>
+    public static void Tap(float x, float y)
+    {
+        Do(() =>
+        {
+            Touch.Queue(new TouchData { ID = 0, Status = TouchStatus.Down, X = x - 0.5f, Y = y - 0.5f });
+            Touch.Queue(new TouchData { ID = 0, Status = TouchStatus.Up, X = x - 0.5f, Y = y - 0.5f });
+        });
+        Frames(3);
+    }
+
+    /// <summary>
+    /// Taps the centre of a panel's component, once the panel takes input.
+    /// </summary>
+    public static void Press(Func<GuiPanel> panel, int id)
+    {
+        Assert.True(Until(() => panel() != null && panel().IsActive() && panel().Find(id) != null && !panel().Find(id).Disabled && !panel().Disabled), "panel ready for " + id);
+        ZalsaLix.Vector2 centre = Do(() => panel().Rect.Position + panel().Find(id).Rect.Position + panel().Find(id).Rect.Size / 2.0f);
+        Tap(centre.x, centre.y);
+    }
+}
