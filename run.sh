@@ -8,8 +8,25 @@ cd "$(dirname "$0")"
 ln -sfn "$PWD/Application" /Application
 mkdir -p /Documents
 
+# Runs the tests of one category on a copy of Application/ with only the named settings switched on.
+with_settings() {
+    local category=$1 file=$2; shift 2
+    rm -rf "/tmp/Application.$category"
+    cp -r Application "/tmp/Application.$category"
+    for key in "$@"; do
+        sed -i "s/^$key .*/$key true/" "/tmp/Application.$category/Settings/$file"
+    done
+    ln -sfn "/tmp/Application.$category" /Application
+    rm -f /Documents/*.cfg
+    dotnet test tests/Game.Tests.csproj --no-build --filter "Category=$category"
+}
+
 if [ "${1:-}" = "test" ]; then
-    dotnet test tests/Game.Tests.csproj
+    trap 'ln -sfn "$PWD/Application" /Application' EXIT
+    rm -f /Documents/*.cfg
+    dotnet test tests/Game.Tests.csproj --filter "Category!=Developer&Category!=Demo"
+    with_settings Developer Debug.cfg Debug.DeveloperMode Debug.HasGamePad
+    with_settings Demo AppSettings.cfg App.Demo
 else
     dotnet run --project Game.csproj
 fi

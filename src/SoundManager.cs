@@ -692,14 +692,12 @@ public class SoundManager : IDisposable
 	}
 
 	/// <summary>
-	/// Called when a level is cleaned up, just before its voices and stream stop. A game left mid
-	/// fade (quit from a menu or popup) is put back at full volume, so the menus that follow are
-	/// heard.
+	/// Called when a level is cleaned up, just before its voices and stream stop. The global fade
+	/// is left alone: a menu or popup that faded the game out waits for the fade-out to finish and
+	/// then fades back in itself (UnpauseGame), and EnterLevel and the main menu fade in too.
 	/// </summary>
 	public void DisposeGame()
 	{
-		m_Fade.FadeIn();
-		m_Fade.SetAlpha(1f);
 	}
 
 	/// <summary>

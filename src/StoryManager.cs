@@ -58,10 +58,17 @@ public class StoryManager
         m_Delay = DELAY_TIME;
 
         PopupTextFmtPanel popup = new PopupTextFmtPanel();
-        // "X_POPUP" is titled "X_TITLE".
-        popup.Title = text.Substring(0, text.Length - 6) + "_TITLE";
+        popup.Title = Title(text);
         popup.Content = text;
         popup.Create();
         popup.Show();
+    }
+
+    /// <summary>
+    /// "X_POPUP" is titled "X_TITLE".
+    /// </summary>
+    protected virtual string Title(string text)
+    {
+        return text.Substring(0, text.Length - 6) + "_TITLE";
     }
 }

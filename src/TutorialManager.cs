@@ -1,73 +1,12 @@
-using System.Collections.Generic;
-
 /// <summary>
-/// Shows tutorials: the text ids HudManager passes on the first time they are seen. Each opens in
-/// turn in a PopupTextFmtPanel titled like the Help replay ("X_FORMAT" is titled "X_TITLE"). The
-/// popup pauses the game, and with it these updates, so the next queued tutorial waits until it is
-/// closed.
+/// Shows tutorials: the text ids HudManager passes on the first time they are seen. They queue and
+/// open one at a time like story popups, titled like the Help replay ("X_FORMAT" is titled
+/// "X_TITLE").
 /// </summary>
-public class TutorialManager
+public class TutorialManager : StoryManager
 {
-    /// <summary>
-    /// Seconds held back after a reset and after each tutorial closes.
-    /// </summary>
-    private const float DELAY_TIME = 1.0f;
-
-    private List<string> m_Queue = new List<string>();
-    private bool m_Paused = false;
-    private float m_Delay = DELAY_TIME;
-
-    public void Reset()
+    protected override string Title(string text)
     {
-        m_Queue.Clear();
-        m_Paused = false;
-        m_Delay = DELAY_TIME;
-    }
-
-    public void Pause()
-    {
-        m_Paused = true;
-    }
-
-    public void Resume()
-    {
-        m_Paused = false;
-    }
-
-    public void Add(string text)
-    {
-        m_Queue.Add(text);
-    }
-
-    public void Update(float time)
-    {
-        if (m_Paused)
-        {
-            return;
-        }
-
-        m_Delay = (m_Delay > time) ? m_Delay - time : 0.0f;
-
-        // Another popup or menu that paused the game goes first.
-        if (m_Delay > 0.0f || m_Queue.Count == 0 || App.sGame.IsPaused)
-        {
-            return;
-        }
-
-        string text = m_Queue[0];
-        m_Queue.RemoveAt(0);
-        m_Delay = DELAY_TIME;
-
-        string title = text;
-        if (title.Contains("_FORMAT"))
-        {
-            title = title.Substring(0, title.Length - 7) + "_TITLE";
-        }
-
-        PopupTextFmtPanel popup = new PopupTextFmtPanel();
-        popup.Title = title;
-        popup.Content = text;
-        popup.Create();
-        popup.Show();
+        return text.Contains("_FORMAT") ? text.Substring(0, text.Length - 7) + "_TITLE" : text;
     }
 }

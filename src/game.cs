@@ -651,6 +651,15 @@ public class Game
 		// frames in between.
 		mState = States.Playing;
 		mGameTime.Start();
+
+		// The last path's end vortex sets GameOver; the end screen shows once, on the next level.
+		if (App.sPlayerState.GameOver)
+		{
+			App.sPlayerState.GameOver = false;
+			GameCompleteMenuPanel gameComplete = new GameCompleteMenuPanel();
+			gameComplete.Create();
+			gameComplete.Show();
+		}
 	}
 
 	void CleanUpLevel(bool rebuildLevel = false)

@@ -127,4 +127,66 @@ public static class GameHost
         ZalsaLix.Vector2 centre = Do(() => panel().Rect.Position + panel().Find(id).Rect.Position + panel().Find(id).Rect.Size / 2.0f);
         Tap(centre.x, centre.y);
     }
+
+    /// <summary>
+    /// The topmost active panel of a kind, as the GUI system hands input to it; null when none is
+    /// up.
+    /// </summary>
+    public static T Top<T>() where T : GuiPanel
+    {
+        List<GuiPanel> panels = (List<GuiPanel>)typeof(GuiSystem).GetField("m_Panels", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(App.sGuiSystem);
+        for (int i = panels.Count - 1; i >= 0; i--)
+        {
+            if (panels[i] is T && panels[i].IsActive())
+                return (T)panels[i];
+        }
+        return null;
+    }
+
+    /// <summary>
+    /// From wherever the program is, a freshly started game in the entry level: New Game, the
+    /// overwrite popup when a profile exists, Difficulty OK; returns once the game is Playing.
+    /// Does nothing while a game is being played.
+    /// </summary>
+    public static void ToGame()
+    {
+        if (Do(() => AppState() == App.State.Game && App.sGame.mState == Game.States.Playing && !App.sGame.IsPaused))
+            return;
+        ToMainMenu();
+        Press(() => App.sMainMenuPanel, GuiIds.MainMenu_NewGame);
+        Assert.True(Until(() => Top<PopupTextPanel>() != null || (App.sDifficultyMenuPanel != null && App.sDifficultyMenuPanel.IsActive())), "overwrite popup or difficulty");
+        if (Do(() => Top<PopupTextPanel>() != null))
+            Press(Top<PopupTextPanel>, GuiIds.PopupText_Button1);
+        Press(() => App.sDifficultyMenuPanel, (int)Components.Index.DifficultyOK);
+        Assert.True(Until(() => AppState() == App.State.Game && App.sGame.mState == Game.States.Playing, 3000), "game playing");
+    }
+
+    /// <summary>
+    /// From a game back to the main menu the player's way: a tutorial popup closed, then the HUD
+    /// pause icon, Quit and its confirmation, or for a dead ship Quit on the game-over popup;
+    /// returns once the main menu takes input.
+    /// </summary>
+    public static void ToMainMenu()
+    {
+        if (Do(() => App.sGame != null && App.sGame.mActive && App.sGame.mState != Game.States.Quitting))
+        {
+            if (Do(() => Top<PopupTextFmtPanel>() != null))
+                Press(Top<PopupTextFmtPanel>, GuiIds.PopupText_Button1);
+            if (Do(() => !App.sGame.mPlayerShip.IsAlive))
+            {
+                // The game-over popup follows the death text; in PermaDeath the game quits itself.
+                Assert.True(Until(() => Top<PopupTextPanel>() != null || App.sGame.mState == Game.States.Quitting), "game over");
+                if (Do(() => Top<PopupTextPanel>() != null))
+                    Press(Top<PopupTextPanel>, GuiIds.PopupText_Button2);
+            }
+            else
+            {
+                if (!Do(() => App.sGame.IsPaused))
+                    Tap(0.965f, 0.06f);
+                Press(() => App.sGame.mPauseMenuPanel, 69);
+                Press(Top<PopupTextPanel>, GuiIds.PopupText_Button1);
+            }
+        }
+        Assert.True(Until(() => App.sMainMenuPanel != null && App.sMainMenuPanel.IsActive() && !App.sMainMenuPanel.Disabled, 3000), "main menu");
+    }
 }
