@@ -3,10 +3,21 @@ using Xunit;
 public class StartTests
 {
     [Fact]
-    public void StartReachesTheMainMenuWithContinueDisabled()
+    public void StartReachesTheMainMenu()
     {
-        Assert.True(GameHost.Until(() => App.sMainMenuPanel != null && App.sMainMenuPanel.IsActive() && !App.sMainMenuPanel.Disabled));
+        // The program starts once per test run; a test that ran before may have left a game.
+        GameHost.ToMainMenu();
+        Assert.True(GameHost.Until(() => App.sMainMenuPanel.IsActive() && !App.sMainMenuPanel.Disabled));
         Assert.Equal(App.State.Panel, GameHost.AppState());
-        Assert.True(GameHost.Do(() => App.sMainMenuPanel.Find(GuiIds.MainMenu_ContinueGame).Disabled));
+        // The front-end music group plays once the menu has faded in.
+        object group = typeof(SoundManager).GetField("m_StreamGroup", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(App.sSoundManager);
+        Assert.Equal("FrontEnd", ((MusicGroup)group).Name);
+    }
+
+    [Fact]
+    public void AnAbsentLocaleIdShowsTheIdItself()
+    {
+        Assert.Equal("TEXT_NOT_IN_THE_LOCALE", GameHost.Do(() => App.sLocale.GetText("TEXT_NOT_IN_THE_LOCALE")));
+        Assert.Equal("New Game", GameHost.Do(() => App.sLocale.GetText("TEXT_MAINMENU_NEW_GAME")));
     }
 }
