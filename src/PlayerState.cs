@@ -266,9 +266,9 @@ public class PlayerState {
 		}
 
 		for (int i = 0; i < MAX_ARTIFACT_SLOTS; ++i) {
-			// Slot i maps to the state ID PlayerArtifact1 + i, which assumes the five
-			// PlayerArtifact IDs are consecutive in StateManager.StateID.
-			App.sStateManager.Set((StateManager.StateID)((int)StateManager.StateID.PlayerArtifact1 + i), GetArtifactSlot(i) != "");
+			// Slot i maps to PlayerArtifact1Available + i (whether the slot is filled); setting the
+			// activation flag PlayerArtifact1 + i would fire the equipped artifact.
+			App.sStateManager.Set((StateManager.StateID)((int)StateManager.StateID.PlayerArtifact1Available + i), GetArtifactSlot(i) != "");
 		}
 		App.sStateManager.Set(StateManager.StateID.PlayerEnterLevel, true);
 	}
@@ -838,7 +838,7 @@ public class PlayerState {
 		}
 
 		for (int i = 0; i < MAX_ARTIFACT_SLOTS; ++i) {
-			App.sStateManager.Set((StateManager.StateID)((int)StateManager.StateID.PlayerArtifact1 + i), GetArtifactSlot(i) != "");
+			App.sStateManager.Set((StateManager.StateID)((int)StateManager.StateID.PlayerArtifact1Available + i), GetArtifactSlot(i) != "");
 		}
 	}
 
