@@ -1,0 +1,214 @@
+using System;
+using Sce.PlayStation.Core.Input;
+using Xunit;
+using ZalsaLix;
+
+/// <summary>
+/// The world in play (J20-J25) in the entry level Hub: the hidden player colony Hideout Hub.cfg
+/// places at 464,464, the enemy colony Thicket at 448,176 with one tree at 448,184, and mobs a
+/// test places as a level script would, through the script parser (SpawnFlora, SpawnSeedlings,
+/// SpawnEntities, SpawnDataCan lines) in the free south-east, clear of Hub's own things.
+/// </summary>
+public class WorldTests
+{
+    static PlayerShip Ship { get { return App.sGame.mPlayerShip; } }
+
+    static void InHub(Func<bool> ready)
+    {
+        GameHost.ToGame();
+        if (!GameHost.Do(() => Level.sFilename == "Hub" && Ship.IsAlive && ready()))
+        {
+            GameHost.ToMainMenu();
+            GameHost.ToGame();
+        }
+    }
+
+    /// <summary>
+    /// A line of level script, run the way a level script or the developer prompt runs it.
+    /// </summary>
+    static void Script(string line)
+    {
+        GameHost.Do(() => App.sGlobalParser.Parse(line, false, false));
+    }
+
+    /// <summary>
+    /// Closes the popups Hub's OnPickup script raises, until the game runs again.
+    /// </summary>
+    static void ClosePopups()
+    {
+        Func<GuiPanel> open = () =>
+        {
+            GuiPanel fmt = GameHost.Top<PopupTextFmtPanel>(), text = GameHost.Top<PopupTextPanel>();
+            return fmt != null && !fmt.Disabled ? fmt : text != null && !text.Disabled ? text : null;
+        };
+        while (GameHost.Until(() => open() != null, 60))
+        {
+            GuiPanel panel = GameHost.Do(open);
+            GameHost.Press(() => panel, GuiIds.PopupText_Button1);
+        }
+        Assert.True(GameHost.Until(() => !App.sGame.IsPaused));
+    }
+
+    static void Touch(TouchStatus status, float x, float y)
+    {
+        Sce.PlayStation.Core.Input.Touch.Queue(new TouchData { ID = 0, Status = status, X = x, Y = y });
+    }
+
+    /// <summary>
+    /// Holds a touch toward the target (kept in the middle of the screen) until the ship is within
+    /// the distance, then lifts it.
+    /// </summary>
+    static void FlyTo(float x, float y, float within = 4, Func<bool> done = null)
+    {
+        Vector2 target = new Vector2(x, y);
+        bool down = false;
+        try
+        {
+            Assert.True(GameHost.Until(() =>
+            {
+                if ((Ship.mPosition - target).magnitude < within || (done != null && done()))
+                    return true;
+                Vector2 s = App.sGame.mCamera.WorldToScreen(target);
+                s *= Math.Min(1, 0.35f / Math.Max(Math.Abs(s.x), Math.Abs(s.y)));
+                Touch(down ? TouchStatus.Move : TouchStatus.Down, s.x, s.y);
+                down = true;
+                return false;
+            }, 900), "ship reached " + x + "," + y);
+        }
+        finally
+        {
+            if (down)
+                GameHost.Do(() => Touch(TouchStatus.Up, 0, 0));
+            GameHost.Frames(2);
+        }
+    }
+
+    static T Find<T>(Vector2 at) where T : Mob
+    {
+        return GameHost.Do(() => (T)App.sMobManager.ActiveMobs.Find(m => m is T && (((Entity)m).mPosition - at).magnitude < 1));
+    }
+
+    [Fact]
+    public void FlyingIntoAHiddenPlayerColonyDiscoversIt()
+    {
+        InHub(() => Colony.sDiscoveredPlayerColonyCount == 0);
+        Colony hideout = GameHost.Do(() => Colony.GetColony("Hideout"));
+        Assert.True(GameHost.Do(() => hideout.mHidden == true && hideout.IsPlayer));
+
+        FlyTo(464, 464);
+        Assert.True(GameHost.Until(() => Colony.sDiscoveredPlayerColonyCount == 1, 60));
+        Assert.Equal(1, GameHost.Do(() => TTScript.Get("Param.DiscoveredPlayerColonyCount").Integer));
+        Assert.True(GameHost.Do(() => hideout.mHidden == false));
+    }
+
+    [Fact]
+    public void DestroyingTheLastTreeOfAnEnemyColonyConquersIt()
+    {
+        InHub(() => !Colony.GetColony("Thicket").IsPlayer && App.sPlayerState.AttackMode == PlayerState.AttackModes.All);
+        Colony thicket = GameHost.Do(() => Colony.GetColony("Thicket"));
+        Flora tree = GameHost.Do(() => App.sFloraManager.mFloraList.Find(f => (f.mPosition - new Vector2(448, 184)).magnitude < 1));
+        int conquered = GameHost.Do(() => Colony.sConqueredColonyCount);
+
+        FlyTo(448, 214);
+        Assert.True(GameHost.Until(() => thicket.IsPlayer, 900));
+        Assert.False(GameHost.Do(() => tree.IsAlive));
+        Assert.Equal(conquered + 1, GameHost.Do(() => TTScript.Get("Param.ConqueredColonyCount").Integer));
+        Assert.True(GameHost.Do(() => App.sFloraManager.mFloraList.Exists(f => f.IsAlive && f.Team.IsPlayer && f.IsSpecies("Terraformer") && (f.mPosition - new Vector2(448, 176)).magnitude < 24)));
+    }
+
+    [Fact]
+    public void FloraPlantedNearTheShipWakesAndGrowsALevel()
+    {
+        InHub(() => true);
+        FlyTo(360, 420);
+        Script("SpawnFlora Type Default Team Player Position 416 420 NoSnap Angle 0 Level 0 Dormant -1");
+        Flora flora = GameHost.Do(() => App.sFloraManager.mFloraList.Find(f => f.IsAlive && (f.mPosition - new Vector2(416, 420)).magnitude < 1));
+        Assert.True(GameHost.Do(() => flora.IsDormant && flora.CurrentLevel == 0));
+        GameHost.Frames(30);
+        Assert.True(GameHost.Do(() => flora.IsDormant));
+
+        FlyTo(400, 420);
+        Assert.True(GameHost.Until(() => flora.CurrentLevel == 1, 900));
+        Assert.False(GameHost.Do(() => flora.IsDormant));
+    }
+
+    [Fact]
+    public void ASentrySeedlingAttacksTheShipOnceItComesInRange()
+    {
+        InHub(() => true);
+        FlyTo(400, 380);
+        Script("SpawnSeedlings Type SentrySeedling Count 1 Position 400 440 Team Enemy Attributes 1 1 1");
+        Seedling seedling = Find<Seedling>(new Vector2(400, 440));
+        GameHost.Frames(20);
+        Assert.Equal("Idle", GameHost.Do(() => seedling.mStateMachineData.mState.Name));
+
+        float health = GameHost.Do(() => Ship.Health);
+        FlyTo(400, 420);
+        Assert.True(GameHost.Until(() => seedling.mStateMachineData.mState.Name == "Attack", 120));
+        Assert.True(GameHost.Until(() => Ship.Health < health, 180));
+        GameHost.Do(() => seedling.AttackedBy(null, 100000));
+    }
+
+    [Fact]
+    public void AMineExplodesAsTheShipComesNearAndDamagesIt()
+    {
+        InHub(() => true);
+        FlyTo(330, 420);
+        GameHost.Frames(60);
+        float health = GameHost.Do(() => Ship.Health);
+        Vector2 at = GameHost.Do(() => Ship.mPosition) + new Vector2(8, 0);
+        Script("SpawnEntities Type ProximityMine Position " + at.x + " " + at.y + " Team Enemy");
+        Explosive mine = Find<Explosive>(at);
+
+        Assert.True(GameHost.Until(() => !mine.IsAlive, 120));
+        Assert.True(GameHost.Do(() => Ship.Health) < health - 9);
+    }
+
+    [Fact]
+    public void AnInvisibilityPickupHidesTheShipUntilItsTimerRunsOut()
+    {
+        InHub(() => true);
+        FlyTo(330, 440);
+        Script("SpawnEntities Type InvisibilityPickup Position 345 440");
+        FlyTo(345, 440, 0, () => Ship.mPickupType == Pickup.PickupTypes.Invisibility);
+        Assert.False(GameHost.Do(() => Ship.IsTargetable));
+        ClosePopups();
+
+        Assert.True(GameHost.Until(() => Ship.mPickupType == Pickup.PickupTypes.Unknown, 300));
+        Assert.True(GameHost.Do(() => Ship.IsTargetable));
+    }
+
+    static void CollectCan(string id)
+    {
+        FlyTo(330, 460);
+        Script("SpawnDataCan ID " + id + " Position 345 460");
+        FlyTo(345, 460, 0, () => App.sPlayerState.CollectedDataCan(id));
+        ClosePopups();
+    }
+
+    [Fact]
+    public void ADataCanisterIsCollectedCountedAndListed()
+    {
+        InHub(() => !App.sPlayerState.CollectedDataCan("Hub1"));
+        int collected = GameHost.Do(() => Pickup.sCollectedDataCannisterCount);
+        CollectCan("Hub1");
+        Assert.Equal(collected + 1, GameHost.Do(() => TTScript.Get("Param.CollectedDataCannisterCount").Integer));
+        Assert.Contains("Hub1", GameHost.Do(() => App.sPlayerState.DataCannisters));
+        Assert.Null(Find<Pickup>(new Vector2(345, 460)));
+    }
+
+    [Fact]
+    public void AnAlreadyCollectedCanisterIsCountedButNotSpawnedAgain()
+    {
+        InHub(() => true);
+        if (!GameHost.Do(() => App.sPlayerState.CollectedDataCan("Hub1")))
+            CollectCan("Hub1");
+        int initial = GameHost.Do(() => Pickup.sInitialDataCannisterCount);
+        int collected = GameHost.Do(() => Pickup.sCollectedDataCannisterCount);
+
+        Script("SpawnDataCan ID Hub1 Position 345 460");
+        Assert.Null(Find<Pickup>(new Vector2(345, 460)));
+        Assert.Equal(initial + 1, GameHost.Do(() => Pickup.sInitialDataCannisterCount));
+        Assert.Equal(collected + 1, GameHost.Do(() => Pickup.sCollectedDataCannisterCount));
+    }
+}
