@@ -51,39 +51,6 @@ public class ArtifactTests
         Assert.True(GameHost.Until(() => !Panel.IsActive() && !App.sGame.IsPaused), "panel closed");
     }
 
-    static void Touch(TouchStatus status, float x, float y)
-    {
-        Sce.PlayStation.Core.Input.Touch.Queue(new TouchData { ID = 0, Status = status, X = x, Y = y });
-    }
-
-    /// <summary>
-    /// Holds a touch toward the target until the ship is within the distance, then lifts it.
-    /// </summary>
-    static void FlyTo(float x, float y, float within, Func<bool> done = null)
-    {
-        Vector2 target = new Vector2(x, y);
-        bool down = false;
-        try
-        {
-            Assert.True(GameHost.Until(() =>
-            {
-                if ((Ship.mPosition - target).magnitude < within || (done != null && done()))
-                    return true;
-                Vector2 s = App.sGame.mCamera.WorldToScreen(target);
-                s *= Math.Min(1, 0.35f / Math.Max(Math.Abs(s.x), Math.Abs(s.y)));
-                Touch(down ? TouchStatus.Move : TouchStatus.Down, s.x, s.y);
-                down = true;
-                return false;
-            }, 900), "ship reached " + x + "," + y);
-        }
-        finally
-        {
-            if (down)
-                GameHost.Do(() => Touch(TouchStatus.Up, 0, 0));
-            GameHost.Frames(2);
-        }
-    }
-
     /// <summary>
     /// A fresh game whose player holds the named artifacts (as a level's GiveArtifacts does), with
     /// the artifact panel opened by the docking state the docking marker sets.
@@ -131,10 +98,10 @@ public class ArtifactTests
     {
         Fresh();
         Artifact health = GameHost.Do(() => Get("Health"));
-        FlyTo(176, 400, 1, () => health.mState == Artifact.ArtifactStates.Captured);
+        GameHost.FlyTo(new Vector2(176, 400), 1, () => health.mState == Artifact.ArtifactStates.Captured);
         Assert.Equal(Artifact.ArtifactStates.Captured, GameHost.Do(() => health.mState));
 
-        FlyTo(110, 430, 6, () => health.mState == Artifact.ArtifactStates.Collected);
+        GameHost.FlyTo(new Vector2(110, 430), 6, () => health.mState == Artifact.ArtifactStates.Collected);
         Assert.True(GameHost.Until(() => App.sPlayerState.mCollectedArtifactNames.Contains("Health")), "collected");
         Assert.True(GameHost.Until(() => GameHost.Top<HistoryLog>() != null && App.sGame.IsPaused), "collected log");
 

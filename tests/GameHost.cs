@@ -112,10 +112,47 @@ public static class GameHost
     {
         Do(() =>
         {
-            Touch.Queue(new TouchData { ID = 0, Status = TouchStatus.Down, X = x - 0.5f, Y = y - 0.5f });
-            Touch.Queue(new TouchData { ID = 0, Status = TouchStatus.Up, X = x - 0.5f, Y = y - 0.5f });
+            Touch(TouchStatus.Down, x - 0.5f, y - 0.5f);
+            Touch(TouchStatus.Up, x - 0.5f, y - 0.5f);
         });
         Frames(3);
+    }
+
+    /// <summary>
+    /// Queues a touch in the device's centred coordinates (-0.5..0.5).
+    /// </summary>
+    public static void Touch(TouchStatus status, float x, float y)
+    {
+        Sce.PlayStation.Core.Input.Touch.Queue(new TouchData { ID = 0, Status = status, X = x, Y = y });
+    }
+
+    /// <summary>
+    /// Holds a touch toward the target (scaled into the middle of the screen, clear of the HUD
+    /// icons, as the camera follows) until the ship is within the distance or done holds, then
+    /// lifts it.
+    /// </summary>
+    public static void FlyTo(ZalsaLix.Vector2 target, float within = 4, Func<bool> done = null)
+    {
+        bool down = false;
+        try
+        {
+            Assert.True(Until(() =>
+            {
+                if ((App.sGame.mPlayerShip.mPosition - target).magnitude < within || (done != null && done()))
+                    return true;
+                ZalsaLix.Vector2 s = App.sGame.mCamera.WorldToScreen(target);
+                s *= Math.Min(1, 0.35f / Math.Max(Math.Abs(s.x), Math.Abs(s.y)));
+                Touch(down ? TouchStatus.Move : TouchStatus.Down, s.x, s.y);
+                down = true;
+                return false;
+            }, 900), "ship reached " + target.x + "," + target.y);
+        }
+        finally
+        {
+            if (down)
+                Do(() => Touch(TouchStatus.Up, 0, 0));
+            Frames(2);
+        }
     }
 
     /// <summary>

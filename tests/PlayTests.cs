@@ -8,7 +8,8 @@ using ZalsaLix;
 
 /// <summary>
 /// Playing a level (J13-J19, J34) in the entry level Hub, driven by touches on the running
-/// program. Hub: start 256,256 in the player colony Home, terraform tree at 256,320 (head leaf
+/// program. Hub: the player colony Home around 256,256 (a new game arrives at the first vortex,
+/// EnergyPath at 256,64), terraform tree at 256,320 (head leaf
 /// about 10 above), rock at x 112-144 y 208-304, energy 10 at 256,170 and 110 at 360,160, an
 /// enemy tree at 420,256, a seedling at 256,440, a health pickup at 360,360.
 /// </summary>
@@ -69,40 +70,6 @@ public class PlayTests
     {
         Vector2 s = GameHost.Do(() => App.sGame.mCamera.WorldToScreen(world));
         GameHost.Tap(s.x + 0.5f, s.y + 0.5f);
-    }
-
-    static void Touch(TouchStatus status, float x, float y)
-    {
-        Sce.PlayStation.Core.Input.Touch.Queue(new TouchData { ID = 0, Status = status, X = x, Y = y });
-    }
-
-    /// <summary>
-    /// Holds a touch toward the target (scaled into the middle of the screen, clear of the HUD
-    /// icons, as the camera follows) until the ship is within the distance, then lifts it.
-    /// </summary>
-    static void FlyTo(float x, float y, float within = 4)
-    {
-        Vector2 target = new Vector2(x, y);
-        bool down = false;
-        try
-        {
-            Assert.True(GameHost.Until(() =>
-            {
-                if ((Ship.mPosition - target).magnitude < within)
-                    return true;
-                Vector2 s = App.sGame.mCamera.WorldToScreen(target);
-                s *= Math.Min(1, 0.35f / Math.Max(Math.Abs(s.x), Math.Abs(s.y)));
-                Touch(down ? TouchStatus.Move : TouchStatus.Down, s.x, s.y);
-                down = true;
-                return false;
-            }, 900), "ship reached " + x + "," + y);
-        }
-        finally
-        {
-            if (down)
-                GameHost.Do(() => Touch(TouchStatus.Up, 0, 0));
-            GameHost.Frames(2);
-        }
     }
 
     static object Hud(string field)
@@ -213,13 +180,13 @@ public class PlayTests
     {
         InHub(() => true);
         GameHost.Do(() => { App.sPlayerState.ControlMode = PlayerState.ControlModes.Touch; App.sPlayerState.UpdateControlMode(); });
-        FlyTo(256, 256);
+        GameHost.FlyTo(new Vector2(256, 256));
 
         // Touch mode: held at the left edge, the ship flies west until the rock at x 112-144.
-        GameHost.Do(() => Touch(TouchStatus.Down, -0.45f, 0));
+        GameHost.Do(() => GameHost.Touch(TouchStatus.Down, -0.45f, 0));
         GameHost.Frames(150);
         Vector2 held = ShipPosition();
-        GameHost.Do(() => Touch(TouchStatus.Up, -0.45f, 0));
+        GameHost.Do(() => GameHost.Touch(TouchStatus.Up, -0.45f, 0));
         Assert.InRange(held.x, 144, 200);
         Assert.InRange(held.y, 220, 292);
         Assert.True(GameHost.Do(() => (App.sGame.mCamera.mPosition - Ship.mPosition).magnitude < 1));
@@ -228,9 +195,9 @@ public class PlayTests
         GameHost.Do(() => { App.sPlayerState.ControlMode = PlayerState.ControlModes.VirtualPad; App.sPlayerState.UpdateControlMode(); });
         GameHost.Frames(30);
         float x = ShipPosition().x;
-        GameHost.Do(() => Touch(TouchStatus.Down, 0, 0.2f));
-        for (int i = 0; i < 45; i++) GameHost.Do(() => Touch(TouchStatus.Move, 0.2f, 0.2f));
-        GameHost.Do(() => Touch(TouchStatus.Up, 0.2f, 0.2f));
+        GameHost.Do(() => GameHost.Touch(TouchStatus.Down, 0, 0.2f));
+        for (int i = 0; i < 45; i++) GameHost.Do(() => GameHost.Touch(TouchStatus.Move, 0.2f, 0.2f));
+        GameHost.Do(() => GameHost.Touch(TouchStatus.Up, 0.2f, 0.2f));
         GameHost.Do(() => { App.sPlayerState.ControlMode = PlayerState.ControlModes.Touch; App.sPlayerState.UpdateControlMode(); });
         Assert.True(ShipPosition().x > x + 10);
     }
@@ -259,7 +226,7 @@ public class PlayTests
         RingButton(HudManager.HudID.Fire);
         Assert.Equal(PlayerState.AttackModes.None, GameHost.Do(() => App.sPlayerState.AttackMode));
 
-        FlyTo(390, 256);
+        GameHost.FlyTo(new Vector2(390, 256));
         GameHost.Frames(45);
         Assert.True(GameHost.Do(() => EnemyTree().Health == EnemyTree().HealthMax));
 
@@ -274,7 +241,7 @@ public class PlayTests
     public void EnemyFireHurtsAndAfterDeathContinueRespawnsTheShip()
     {
         InHub(() => Ship.Health == Ship.HealthMax && App.sMobManager.ActiveMobs.Exists(m => m is Seedling && ((Seedling)m).IsAlive && (((Seedling)m).mPosition - new Vector2(256, 440)).magnitude < 1));
-        FlyTo(256, 420);
+        GameHost.FlyTo(new Vector2(256, 420));
         Assert.True(GameHost.Until(() => Ship.Health < Ship.HealthMax, 120));
 
         PlayerShip dead = GameHost.Do(() => Ship);
@@ -328,11 +295,11 @@ public class PlayTests
     {
         InHub(() => EnergyAt(256, 170) == 10 && App.sPlayerState.CollectedEnergy == 0 && !App.sPlayerState.IsLevelMax);
         float banked = GameHost.Do(() => App.sPlayerState.BankedEnergy);
-        FlyTo(256, 170);
+        GameHost.FlyTo(new Vector2(256, 170));
         Assert.True(GameHost.Until(() => App.sPlayerState.CollectedEnergy == 10, 120));
         Assert.Equal(banked, GameHost.Do(() => App.sPlayerState.BankedEnergy));
 
-        FlyTo(256, 290);
+        GameHost.FlyTo(new Vector2(256, 290));
         Assert.True(GameHost.Until(() => App.sPlayerState.CollectedEnergy == 0 && App.sPlayerState.BankedEnergy > banked + 9.99f, 300));
         Assert.Equal(banked + 10, GameHost.Do(() => App.sPlayerState.BankedEnergy), 2);
     }
@@ -345,9 +312,9 @@ public class PlayTests
         // The path a path-start vortex would lock.
         GameHost.Do(() => App.sPlayerState.AttributeSpecialisation = Attributes.Types.Energy);
 
-        FlyTo(360, 160);
+        GameHost.FlyTo(new Vector2(360, 160));
         Assert.True(GameHost.Until(() => App.sPlayerState.CollectedEnergy >= 100, 300));
-        FlyTo(256, 290);
+        GameHost.FlyTo(new Vector2(256, 290));
         Assert.True(GameHost.Until(() => App.sPlayerState.LevelUpIndex == 1, 300));
 
         Assert.True(GameHost.Do(() => Ship.HealthMax) > health);
@@ -374,7 +341,7 @@ public class PlayTests
     {
         InHub(() => Ship.Health == Ship.HealthMax && App.sMobManager.ActiveMobs.Exists(m => m is Pickup && ((Pickup)m).PickupType == Pickup.PickupTypes.Health));
         Pickup pickup = GameHost.Do(() => (Pickup)App.sMobManager.ActiveMobs.Find(m => m is Pickup && ((Pickup)m).PickupType == Pickup.PickupTypes.Health));
-        FlyTo(pickup.mPosition.x, pickup.mPosition.y, 2);
+        GameHost.FlyTo(pickup.mPosition, 2);
         GameHost.Frames(10);
         Assert.True(GameHost.Do(() => pickup.IsActive && !pickup.IsTrashed));
         Assert.Equal(GameHost.Do(() => Ship.HealthMax), GameHost.Do(() => Ship.Health));

@@ -51,39 +51,6 @@ public class VortexTests
         GameHost.Tap(s.x + 0.5f, s.y + 0.5f);
     }
 
-    static void Touch(TouchStatus status, float x, float y)
-    {
-        Sce.PlayStation.Core.Input.Touch.Queue(new TouchData { ID = 0, Status = status, X = x, Y = y });
-    }
-
-    /// <summary>
-    /// Holds a touch toward the target (scaled into the middle of the screen as the camera
-    /// follows) until the ship is within 4 units, then lifts it.
-    /// </summary>
-    static void FlyTo(Vector2 target)
-    {
-        bool down = false;
-        try
-        {
-            Assert.True(GameHost.Until(() =>
-            {
-                if ((Ship.mPosition - target).magnitude < 4)
-                    return true;
-                Vector2 s = App.sGame.mCamera.WorldToScreen(target);
-                s *= Math.Min(1, 0.35f / Math.Max(Math.Abs(s.x), Math.Abs(s.y)));
-                Touch(down ? TouchStatus.Move : TouchStatus.Down, s.x, s.y);
-                down = true;
-                return false;
-            }, 900), "ship reached " + target.x + "," + target.y);
-        }
-        finally
-        {
-            if (down)
-                GameHost.Do(() => Touch(TouchStatus.Up, 0, 0));
-            GameHost.Frames(2);
-        }
-    }
-
     /// <summary>
     /// Flies into a vortex's range (out toward the middle first when the ship is already in it)
     /// and taps its portal marker as soon as it shows, before the ship drifts out again; false
@@ -93,8 +60,8 @@ public class VortexTests
     {
         Vector2 v = At(name);
         if ((ShipPosition() - v).magnitude < 24)
-            FlyTo(v + new Vector2(v.x > 256 ? -40 : 40, 0));
-        FlyTo(v);
+            GameHost.FlyTo(v + new Vector2(v.x > 256 ? -40 : 40, 0));
+        GameHost.FlyTo(v);
         bool available = GameHost.Until(() => App.sStateManager.GetBool(StateManager.StateID.PlayerPortalAvailable), 10);
         TapWorld(v);
         return available;

@@ -49,40 +49,6 @@ public class WorldTests
         Assert.True(GameHost.Until(() => !App.sGame.IsPaused));
     }
 
-    static void Touch(TouchStatus status, float x, float y)
-    {
-        Sce.PlayStation.Core.Input.Touch.Queue(new TouchData { ID = 0, Status = status, X = x, Y = y });
-    }
-
-    /// <summary>
-    /// Holds a touch toward the target (kept in the middle of the screen) until the ship is within
-    /// the distance, then lifts it.
-    /// </summary>
-    static void FlyTo(float x, float y, float within = 4, Func<bool> done = null)
-    {
-        Vector2 target = new Vector2(x, y);
-        bool down = false;
-        try
-        {
-            Assert.True(GameHost.Until(() =>
-            {
-                if ((Ship.mPosition - target).magnitude < within || (done != null && done()))
-                    return true;
-                Vector2 s = App.sGame.mCamera.WorldToScreen(target);
-                s *= Math.Min(1, 0.35f / Math.Max(Math.Abs(s.x), Math.Abs(s.y)));
-                Touch(down ? TouchStatus.Move : TouchStatus.Down, s.x, s.y);
-                down = true;
-                return false;
-            }, 900), "ship reached " + x + "," + y);
-        }
-        finally
-        {
-            if (down)
-                GameHost.Do(() => Touch(TouchStatus.Up, 0, 0));
-            GameHost.Frames(2);
-        }
-    }
-
     static T Find<T>(Vector2 at) where T : Mob
     {
         return GameHost.Do(() => (T)App.sMobManager.ActiveMobs.Find(m => m is T && (((Entity)m).mPosition - at).magnitude < 1));
@@ -95,7 +61,7 @@ public class WorldTests
         Colony hideout = GameHost.Do(() => Colony.GetColony("Hideout"));
         Assert.True(GameHost.Do(() => hideout.mHidden == true && hideout.IsPlayer));
 
-        FlyTo(464, 464);
+        GameHost.FlyTo(new Vector2(464, 464));
         Assert.True(GameHost.Until(() => Colony.sDiscoveredPlayerColonyCount == 1, 60));
         Assert.Equal(1, GameHost.Do(() => TTScript.Get("Param.DiscoveredPlayerColonyCount").Integer));
         Assert.True(GameHost.Do(() => hideout.mHidden == false));
@@ -109,7 +75,7 @@ public class WorldTests
         Flora tree = GameHost.Do(() => App.sFloraManager.mFloraList.Find(f => (f.mPosition - new Vector2(448, 184)).magnitude < 1));
         int conquered = GameHost.Do(() => Colony.sConqueredColonyCount);
 
-        FlyTo(448, 214);
+        GameHost.FlyTo(new Vector2(448, 214));
         Assert.True(GameHost.Until(() => thicket.IsPlayer, 900));
         Assert.False(GameHost.Do(() => tree.IsAlive));
         Assert.Equal(conquered + 1, GameHost.Do(() => TTScript.Get("Param.ConqueredColonyCount").Integer));
@@ -120,14 +86,14 @@ public class WorldTests
     public void FloraPlantedNearTheShipWakesAndGrowsALevel()
     {
         InHub(() => true);
-        FlyTo(360, 420);
+        GameHost.FlyTo(new Vector2(360, 420));
         Script("SpawnFlora Type Default Team Player Position 416 420 NoSnap Angle 0 Level 0 Dormant -1");
         Flora flora = GameHost.Do(() => App.sFloraManager.mFloraList.Find(f => f.IsAlive && (f.mPosition - new Vector2(416, 420)).magnitude < 1));
         Assert.True(GameHost.Do(() => flora.IsDormant && flora.CurrentLevel == 0));
         GameHost.Frames(30);
         Assert.True(GameHost.Do(() => flora.IsDormant));
 
-        FlyTo(400, 420);
+        GameHost.FlyTo(new Vector2(400, 420));
         Assert.True(GameHost.Until(() => flora.CurrentLevel == 1, 900));
         Assert.False(GameHost.Do(() => flora.IsDormant));
     }
@@ -136,14 +102,14 @@ public class WorldTests
     public void ASentrySeedlingAttacksTheShipOnceItComesInRange()
     {
         InHub(() => true);
-        FlyTo(400, 380);
+        GameHost.FlyTo(new Vector2(400, 380));
         Script("SpawnSeedlings Type SentrySeedling Count 1 Position 400 440 Team Enemy Attributes 1 1 1");
         Seedling seedling = Find<Seedling>(new Vector2(400, 440));
         GameHost.Frames(20);
         Assert.Equal("Idle", GameHost.Do(() => seedling.mStateMachineData.mState.Name));
 
         float health = GameHost.Do(() => Ship.Health);
-        FlyTo(400, 420);
+        GameHost.FlyTo(new Vector2(400, 420));
         Assert.True(GameHost.Until(() => seedling.mStateMachineData.mState.Name == "Attack", 120));
         Assert.True(GameHost.Until(() => Ship.Health < health, 180));
         GameHost.Do(() => seedling.AttackedBy(null, 100000));
@@ -153,7 +119,7 @@ public class WorldTests
     public void AMineExplodesAsTheShipComesNearAndDamagesIt()
     {
         InHub(() => true);
-        FlyTo(330, 420);
+        GameHost.FlyTo(new Vector2(330, 420));
         GameHost.Frames(60);
         float health = GameHost.Do(() => Ship.Health);
         Vector2 at = GameHost.Do(() => Ship.mPosition) + new Vector2(8, 0);
@@ -168,9 +134,9 @@ public class WorldTests
     public void AnInvisibilityPickupHidesTheShipUntilItsTimerRunsOut()
     {
         InHub(() => true);
-        FlyTo(330, 440);
+        GameHost.FlyTo(new Vector2(330, 440));
         Script("SpawnEntities Type InvisibilityPickup Position 345 440");
-        FlyTo(345, 440, 0, () => Ship.mPickupType == Pickup.PickupTypes.Invisibility);
+        GameHost.FlyTo(new Vector2(345, 440), 0, () => Ship.mPickupType == Pickup.PickupTypes.Invisibility);
         Assert.False(GameHost.Do(() => Ship.IsTargetable));
         ClosePopups();
 
@@ -180,9 +146,9 @@ public class WorldTests
 
     static void CollectCan(string id)
     {
-        FlyTo(330, 460);
+        GameHost.FlyTo(new Vector2(330, 460));
         Script("SpawnDataCan ID " + id + " Position 345 460");
-        FlyTo(345, 460, 0, () => App.sPlayerState.CollectedDataCan(id));
+        GameHost.FlyTo(new Vector2(345, 460), 0, () => App.sPlayerState.CollectedDataCan(id));
         ClosePopups();
     }
 
@@ -210,5 +176,92 @@ public class WorldTests
         Assert.Null(Find<Pickup>(new Vector2(345, 460)));
         Assert.Equal(initial + 1, GameHost.Do(() => Pickup.sInitialDataCannisterCount));
         Assert.Equal(collected + 1, GameHost.Do(() => Pickup.sCollectedDataCannisterCount));
+    }
+    [Fact]
+    public void ASoloShipWaitsUntilAttackedThenHuntsAndFiresAtTheShip()
+    {
+        InHub(() => true);
+        GameHost.FlyTo(new Vector2(330, 400));
+        GameHost.Frames(30);
+        Vector2 at = GameHost.Do(() => Ship.mPosition) + new Vector2(44, 0);
+        Script("SpawnSoloShip Type SoloShip Position " + at.x + " " + at.y + " Team Enemy Level 0 Path None");
+        SoloShip solo = Find<SoloShip>(at);
+        GameHost.Frames(30);
+        Assert.Equal("Wait", GameHost.Do(() => solo.mStateMachineData.mState.Name));
+
+        float health = GameHost.Do(() => Ship.Health);
+        GameHost.Do(() => solo.AttackedBy(Ship, 1));
+        Assert.Equal("Hunt", GameHost.Do(() => solo.mStateMachineData.mState.Name));
+        Assert.True(GameHost.Until(() => Ship.Health < health, 300));
+        GameHost.Do(() => solo.AttackedBy(null, 100000));
+    }
+
+    [Fact]
+    public void ABombPickupCountsDownInPlaceAndBlastsWhileInvulnerabilityGoesToTheShip()
+    {
+        InHub(() => true);
+        GameHost.FlyTo(new Vector2(330, 440));
+        Script("SpawnEntities Type InvulnerabilityPickup Position 345 440");
+        GameHost.FlyTo(new Vector2(345, 440), 0, () => Ship.mPickupType == Pickup.PickupTypes.Invulnerability);
+        ClosePopups();
+        Assert.True(GameHost.Do(() => Ship.mPickupType == Pickup.PickupTypes.Invulnerability));
+
+        Script("SpawnSeedlings Type Seedling Count 1 Position 360 470 Team Enemy Attributes 1 1 1");
+        Seedling seedling = Find<Seedling>(new Vector2(360, 470));
+        Script("SpawnEntities Type BombPickup Position 360 455");
+        Pickup bomb = Find<Pickup>(new Vector2(360, 455));
+        float health = GameHost.Do(() => Ship.Health);
+        GameHost.FlyTo(new Vector2(360, 455), 0, () => bomb.mBehaviourEnabled);
+        Func<bool> bombThere = () => App.sMobManager.ActiveMobs.Contains(bomb);
+        Assert.True(GameHost.Do(bombThere));
+        Assert.True(GameHost.Do(() => seedling.IsAlive));
+        ClosePopups();
+        Assert.True(GameHost.Until(() => !bombThere() && !seedling.IsAlive, 120));
+        Assert.True(GameHost.Do(() => Ship.Health) >= health);
+    }
+    [Fact]
+    public void AMineShotDownBlowsUpTheMineNextToItInTheSameChain()
+    {
+        InHub(() => true);
+        GameHost.FlyTo(new Vector2(290, 380));
+        Script("SpawnEntities Type ChainMine Position 345 380 Team Enemy");
+        Script("SpawnEntities Type ChainMine Position 365 380 Team Enemy");
+        Entity first = Find<Entity>(new Vector2(345, 380)), second = Find<Entity>(new Vector2(365, 380));
+        GameHost.Frames(10);
+        Assert.True(GameHost.Do(() => first.IsAlive && second.IsAlive));
+
+        GameHost.FlyTo(new Vector2(310, 380), 4, () => !first.IsAlive);
+        Assert.True(GameHost.Until(() => !first.IsAlive && !second.IsAlive, 300));
+    }
+
+    [Fact]
+    public void ALaserMineFiresItsPetalLasersAtTheShipInRange()
+    {
+        InHub(() => true);
+        GameHost.FlyTo(new Vector2(330, 400));
+        GameHost.Frames(30);
+        Vector2 at = GameHost.Do(() => Ship.mPosition) + new Vector2(20, 0);
+        float health = GameHost.Do(() => Ship.Health);
+        Script("SpawnEntities Type LaserMine Position " + at.x + " " + at.y + " Team Enemy");
+        LaserMine mine = Find<LaserMine>(at);
+        Assert.True(GameHost.Until(() => Ship.Health < health, 180));
+        GameHost.Do(() => mine.AttackedBy(null, 100000));
+    }
+    [Fact]
+    public void ASpawnerTreeLaunchesItsLeafMobsUpToItsSpawnTotal()
+    {
+        InHub(() => true);
+        GameHost.FlyTo(new Vector2(330, 400));
+        Script("SpawnFlora Type SeedlingSpawner Team Enemy Position 290 460 NoSnap Angle 0 Level 2");
+        Flora flora = GameHost.Do(() => App.sFloraManager.mFloraList.Find(f => f.IsAlive && (f.mPosition - new Vector2(290, 460)).magnitude < 1));
+        Func<int> spawned = () => App.sMobManager.ActiveMobs.FindAll(m => m is Seedling && ((Entity)m).mParentFlora == flora).Count;
+        Assert.True(GameHost.Until(() => spawned() == 2, 300));
+        GameHost.Frames(120);
+        Assert.Equal(2, GameHost.Do(spawned));
+        GameHost.Do(() =>
+        {
+            App.sMobManager.ActiveMobs.FindAll(m => m is Seedling && ((Entity)m).mParentFlora == flora).ForEach(m => ((Entity)m).AttackedBy(null, 100000));
+            flora.AttackedBy(null, 100000);
+        });
     }
 }
