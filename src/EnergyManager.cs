@@ -359,9 +359,12 @@ public class EnergyManager
             return null;
         }
 
-		// A timer of 0 keeps the particle alive until it banks into the tree.
+		// A timer of 0 keeps the particle alive until it banks into the tree; every particle the
+		// amount is split into heads for the tree.
+		int first = mActiveEnergy.Count;
 		Energy newEnergy = AddEnergy(position, amount, 0);
-		newEnergy.mTerraformTree = terraformTree;
+		for (int i = first; i < mActiveEnergy.Count; i++)
+			mActiveEnergy[i].mTerraformTree = terraformTree;
 		return newEnergy;
 	}
 	

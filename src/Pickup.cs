@@ -112,8 +112,10 @@ public class Pickup : Vehicle
 
 		base.Activate(attributes, atPosition, colony, team);
 
-		// Disable behaviour until collected.
+		// Disable behaviour until collected; a recycled pickup is uncollected and shown again.
 		mBehaviourEnabled = false;
+		mCollected = false;
+		IsRenderable = true;
 	}
 
 

@@ -1,6 +1,8 @@
-// Stand-in for the PlayStation Mobile host: Sce.PlayStation.Core.Audio. Silent: no file is read and
-// nothing plays; players only keep their settings and a play state that follows Play/Stop/Pause.
+// Stand-in for the PlayStation Mobile host: Sce.PlayStation.Core.Audio. Silent: a sound or music
+// file is opened as on the device (a missing one throws) but not decoded, and nothing plays;
+// players only keep their settings and a play state that follows Play/Stop/Pause.
 using System;
+using System.IO;
 
 namespace Sce.PlayStation.Core.Audio
 {
@@ -21,6 +23,7 @@ namespace Sce.PlayStation.Core.Audio
     {
         public Sound(string filename)
         {
+            File.OpenRead(filename).Dispose();
         }
 
         public SoundPlayer CreatePlayer()
@@ -61,6 +64,7 @@ namespace Sce.PlayStation.Core.Audio
     {
         public Bgm(string filename)
         {
+            File.OpenRead(filename).Dispose();
         }
 
         public BgmPlayer CreatePlayer()

@@ -139,18 +139,21 @@ public class ArtifactTests
         Assert.Equal("", GameHost.Do(() => App.sPlayerState.GetArtifactSlot(1)));
     }
 
-    [Fact]
-    public void TappingAnEquippedArtifactsSlotOnTheRingActivatesIt()
+    /// <summary>
+    /// Equips the one artifact of a fresh game in the panel, then selects the ship and taps the
+    /// artifact's slot on its ring.
+    /// </summary>
+    static void EquipAndUseFromTheRing(string name, Action beforeUse = null)
     {
-        PanelWith("Health");
-        Select(Artifact.ArtifactTypes.Health);
+        PanelWith(name);
+        Select((Artifact.ArtifactTypes)Enum.Parse(typeof(Artifact.ArtifactTypes), name));
         PressPanel(86);
         PressPanel(19);
         Assert.True(GameHost.Until(() => !Panel.IsActive() && !App.sGame.IsPaused), "panel closed");
-        Assert.False(GameHost.Do(() => Get("Health").mUsed));
+        Assert.False(GameHost.Do(() => Get(name).mUsed));
+        if (beforeUse != null)
+            GameHost.Do(beforeUse);
 
-        GameHost.Do(() => Ship.HealthModify(-40, false));
-        float before = GameHost.Do(() => Ship.Health);
         GameHost.Frames(20);
         Vector2 s = GameHost.Do(() => App.sGame.mCamera.WorldToScreen(Ship.mPosition));
         GameHost.Tap(s.x + 0.5f, s.y + 0.5f);
@@ -158,9 +161,54 @@ public class ArtifactTests
         GameHost.Frames(30);
         Vector2 button = GameHost.Do(() => App.sGame.mCamera.WorldToScreen(((Selection)((Array)Hud("m_HudSelections")).GetValue((int)HudManager.HudID.Artifact1)).Position));
         GameHost.Tap(button.x + 0.5f, button.y + 0.5f);
+        Assert.True(GameHost.Until(() => Get(name).mUsed, 30), "activated");
+    }
 
-        Assert.True(GameHost.Until(() => Get("Health").mUsed, 30), "activated");
+    [Fact]
+    public void TappingAnEquippedArtifactsSlotOnTheRingActivatesIt()
+    {
+        float before = 0;
+        EquipAndUseFromTheRing("Health", () => { Ship.HealthModify(-40, false); before = Ship.Health; });
         Assert.True(GameHost.Do(() => Ship.Health) > before + 20);
+    }
+
+    [Fact]
+    public void AShieldUsedFromTheRingStaysOnTheShip()
+    {
+        EquipAndUseFromTheRing("Shield");
+        Artifact shield = GameHost.Do(() => Get("Shield"));
+        GameHost.FlyTo(GameHost.Do(() => Ship.mPosition) + new Vector2(20, 0), 2);
+        Assert.True(GameHost.Do(() => shield.mActivated && shield.mMob != null && App.sMobManager.ActiveMobs.Contains(shield.mMob)));
+        Assert.True(GameHost.Do(() => (shield.mMob.mPosition - Ship.mPosition).magnitude) < 1);
+    }
+
+    /// <summary>
+    /// Every artifact of Artifacts.cfg, given, equipped and used the way the developer panel's
+    /// Give, Equip and Use buttons do, runs its effect in the level without an error.
+    /// </summary>
+    [Fact]
+    public void EveryArtifactTypeCanBeUsed()
+    {
+        Fresh();
+        foreach (Artifact.ArtifactTypes type in Enum.GetValues(typeof(Artifact.ArtifactTypes)))
+        {
+            string name = type.ToString();
+            if (type == Artifact.ArtifactTypes.Unknown || GameHost.Do(() => Get(name)) == null)
+                continue;
+            GameHost.Do(() =>
+            {
+                App.sPlayerState.GiveArtifact(name);
+                App.sPlayerState.EquipArtifact(name);
+                App.sStateManager.Set(StateManager.StateID.PlayerArtifactLoadout, true);
+            });
+            GameHost.Frames(2);
+            GameHost.Do(() => Get(name).Activate());
+            Assert.True(GameHost.Do(() => Get(name).mUsed), name + " used");
+            GameHost.Frames(20);
+            if (GameHost.Do(() => Get(name).ActivationType == Artifact.ActivationTypes.Mob))
+                Assert.True(GameHost.Do(() => Get(name).mMob != null && Get(name).mMob.IsActive), name + " mob");
+            GameHost.Frames(40);
+        }
     }
 
     [Fact]

@@ -302,6 +302,8 @@ public class PlayTests
         GameHost.FlyTo(new Vector2(256, 290));
         Assert.True(GameHost.Until(() => App.sPlayerState.CollectedEnergy == 0 && App.sPlayerState.BankedEnergy > banked + 9.99f, 300));
         Assert.Equal(banked + 10, GameHost.Do(() => App.sPlayerState.BankedEnergy), 2);
+        // Every particle of a blob went to the tree: nothing is left counted as on its way.
+        Assert.Equal(0f, GameHost.Do(() => App.sPlayerState.BankingEnergy));
     }
 
     [Fact]

@@ -147,7 +147,12 @@ public class ProgressTests
             Assert.True(GameHost.Until(() => GameHost.Top<HistoryLog>() != null && !GameHost.Top<HistoryLog>().Disabled), "log " + button);
             HistoryLog log = GameHost.Do(() => GameHost.Top<HistoryLog>());
             Assert.Equal(button == GuiIds.ProgressMenu_Story ? HistoryLog.Modes.Story : HistoryLog.Modes.Log, GameHost.Do(() => (HistoryLog.Modes)Field(typeof(HistoryLog), log, "m_Mode")));
-            Assert.NotEmpty(GameHost.Do(() => (IList)Field(typeof(GuiPanel), log.Find(18), "m_Components")));
+            IList entries = GameHost.Do(() => (IList)Field(typeof(GuiPanel), log.Find(18), "m_Components"));
+            Assert.NotEmpty(entries);
+            // Every entry reads as text, none as a locale key (a text is shown through the locale).
+            foreach (object entry in entries)
+                if (entry is GuiTextScroll)
+                    Assert.DoesNotContain("TEXT_", GameHost.Do(() => App.sLocale.GetText((string)Field(typeof(GuiTextScroll), entry, "m_Text"))));
             GameHost.Press(() => log, 19);
             Assert.True(GameHost.Until(() => GameHost.Top<HistoryLog>() == null));
         }

@@ -15,6 +15,17 @@ public class StartTests
     }
 
     [Fact]
+    public void TheSplashScreensShowTheFirstDefinedLogo()
+    {
+        // The start-up logos ran before the first test; a new splash shows the same first logo.
+        Assert.True(GameHost.Do(() =>
+        {
+            using (SplashScreens splash = new SplashScreens())
+                return typeof(SplashScreens).GetField("m_Logo", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(splash) != null;
+        }));
+    }
+
+    [Fact]
     public void AnAbsentLocaleIdShowsTheIdItself()
     {
         Assert.Equal("TEXT_NOT_IN_THE_LOCALE", GameHost.Do(() => App.sLocale.GetText("TEXT_NOT_IN_THE_LOCALE")));

@@ -142,6 +142,12 @@ public class WorldTests
 
         Assert.True(GameHost.Until(() => Ship.mPickupType == Pickup.PickupTypes.Unknown, 300));
         Assert.True(GameHost.Do(() => Ship.IsTargetable));
+
+        // A second one, which the mob pool hands back used, is collected the same way.
+        Script("SpawnEntities Type InvisibilityPickup Position 345 440");
+        GameHost.FlyTo(new Vector2(345, 440), 0, () => Ship.mPickupType == Pickup.PickupTypes.Invisibility);
+        Assert.False(GameHost.Do(() => Ship.IsTargetable));
+        ClosePopups();
     }
 
     static void CollectCan(string id)
