@@ -180,6 +180,8 @@ public class ArtifactTests
         GameHost.FlyTo(GameHost.Do(() => Ship.mPosition) + new Vector2(20, 0), 2);
         Assert.True(GameHost.Do(() => shield.mActivated && shield.mMob != null && App.sMobManager.ActiveMobs.Contains(shield.mMob)));
         Assert.True(GameHost.Do(() => (shield.mMob.mPosition - Ship.mPosition).magnitude) < 1);
+        // A later test that plays on in this game must not have its ship shielded.
+        GameHost.ToMainMenu();
     }
 
     /// <summary>
@@ -193,7 +195,7 @@ public class ArtifactTests
         foreach (Artifact.ArtifactTypes type in Enum.GetValues(typeof(Artifact.ArtifactTypes)))
         {
             string name = type.ToString();
-            if (type == Artifact.ArtifactTypes.Unknown || GameHost.Do(() => Get(name)) == null)
+            if (type == Artifact.ArtifactTypes.Unknown || type == Artifact.ArtifactTypes.MaxArtifacts)
                 continue;
             GameHost.Do(() =>
             {
@@ -209,6 +211,8 @@ public class ArtifactTests
                 Assert.True(GameHost.Do(() => Get(name).mMob != null && Get(name).mMob.IsActive), name + " mob");
             GameHost.Frames(40);
         }
+        // A later test that plays on in this game must not meet the effects still running.
+        GameHost.ToMainMenu();
     }
 
     [Fact]
