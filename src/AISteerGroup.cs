@@ -344,9 +344,8 @@ public class AISteerGroup : AISteering
                 }
                 break;
             case FlowFieldRules.IfSolo:
-                // group is dereferenced here without the null test used above, so IfSolo needs the
-                // vehicle to have a group.
-                if (group.Count == 1 || returnValue.IsZero())
+                // A vehicle without a group counts as solo.
+                if (group == null || group.Count == 1 || returnValue.IsZero())
                 {
                     flowFieldActive = true;
                 }
