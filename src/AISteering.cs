@@ -347,10 +347,10 @@ public class AISteering
                 return true;
             }
 
-            // Maps dist from margin to 124 onto 0 to 1; for example with margin 64 and dist 94,
-            // value is 1 - 30/60 = 0.5. InInverse then gives 1/0.5 - 1 = 1, and at dist = margin
+            // Maps dist from margin to 124 onto 1 to 0; for example with margin 64 and dist 94,
+            // value is 30/60 = 0.5. InInverse then gives 1/0.5 - 1 = 1, and near dist = 124
             // the value is clamped to 1/32 and gives 31.
-            float value = 1.0f - (128f - 4 - dist) / (128f - 4 - margin);
+            float value = (128f - 4 - dist) / (128f - 4 - margin);
             AISteering.FallOffFunction(AIFallOffs.InInverse, ref value);
             steering = steering * value;
         }
