@@ -342,13 +342,14 @@ namespace Adventures
 				}
 			}
 
-			if (selection < options.Length || selection == 0)
+			int optionsCount = (options != null) ? options.Length : 0;
+			if (selection < optionsCount || selection == 0)
 			{
 				popupList.SelectedIndex = selection;
 			}
 			else
 			{
-				popupList.SelectedIndex = (options.Length - 1);
+				popupList.SelectedIndex = (optionsCount - 1);
 			}
 		}
 
