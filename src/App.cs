@@ -196,9 +196,8 @@ public class App : IDisposable
             // paced frame runs slightly longer than FixedDeltaTime.
             int frameTimeDelta = 33;
             long appTime = sStopwatch.ElapsedMilliseconds;
-            // The first reading is capped at 33, but the wait loop below reads the stopwatch again
-            // without a cap, so after a long stall elapsed can be many frames' worth.
-            int elapsed = TTMathf.Min((int)(appTime - sFrameTime), 33);
+            // The reading is not capped, so after a long stall elapsed can be many frames' worth.
+            int elapsed = (int)(appTime - sFrameTime);
 
             // For the deltaTime calculation we want to wait until we're AT LEAST deltaTimeMax
             while (elapsed < frameTimeDelta)
