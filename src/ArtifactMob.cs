@@ -78,12 +78,12 @@ public class ArtifactMob : Vehicle
 
         ArtifactMob clone = (ArtifactMob)mob;
         clone.SpriteCaptured = SpriteCaptured != null ? SpriteCaptured : this.Sprite;
-        clone.SpriteEquipped = SpriteEquipped != null ? SpriteEquipped : this.SpriteCaptured;
-        clone.SpriteActivated = SpriteActivated != null ? SpriteActivated : this.SpriteEquipped;
+        clone.SpriteEquipped = SpriteEquipped != null ? SpriteEquipped : clone.SpriteCaptured;
+        clone.SpriteActivated = SpriteActivated != null ? SpriteActivated : clone.SpriteEquipped;
         clone.BehaviourEquipped = BehaviourEquipped != null ? BehaviourEquipped : this.Behaviour;
         clone.TargetBehaviourEquipped = TargetBehaviourEquipped != null ? TargetBehaviourEquipped : this.TargetBehaviour;
-        clone.BehaviourActivated = BehaviourActivated != null ? BehaviourActivated : this.BehaviourEquipped;
-        clone.TargetBehaviourActivated = TargetBehaviourActivated != null ? TargetBehaviourActivated : this.TargetBehaviourEquipped;
+        clone.BehaviourActivated = BehaviourActivated != null ? BehaviourActivated : clone.BehaviourEquipped;
+        clone.TargetBehaviourActivated = TargetBehaviourActivated != null ? TargetBehaviourActivated : clone.TargetBehaviourEquipped;
         clone.EquippedSpeed = EquippedSpeed;
         clone.EquippedAcceleration = EquippedAcceleration;
         clone.EquippedDragBaseline = EquippedDragBaseline;
