@@ -1116,6 +1116,10 @@ public class Colony
                 // so the conquered colony is restored into both counts manually.
                 Colony.sInitialEnemyColonyCount++;
                 Colony.sConqueredColonyCount++;
+                // Activate would count a hidden one as a hidden player colony, so that count is
+                // offset here.
+                if (hidden == true)
+                    Colony.sInitialHiddenPlayerColonyCount--;
             }
             else
             {
