@@ -26,6 +26,7 @@ public class Energy
         // A particle from the pool must not keep steering toward the plant it banked into last
         // time.
         mTerraformTree   = null;
+        mFlickered       = false;
     }
 
     public void Trash()
