@@ -81,6 +81,7 @@ public class GrassManager
                 // settings read over the clone.
                 constructedDef = parentDef.CloneConfiguration();
                 constructedDef.mType = grassDef.mType;
+                constructedDef.mSpriteDef = null;
             }
 
             if (instanceArray.GetFast(constructedDef.mType, out instanceSetting) == true)
