@@ -62,6 +62,9 @@ public class GuiImage : GuiComponent
             App.sDrawing.Rect((int)Drawing.Layers.GuiText, parent.Rect.Position + Rect.Position + Rect.Size / 2, Rect.Size.x, Rect.Size.y, 0.025f, border_col);
         }
         
+        if (m_ImageResource == null)
+            return;
+
         float screen_aspect = App.sDisplaySettings.AspectRatio();
 
         float width = Rect.Width;
