@@ -65,9 +65,9 @@ public class GuiPanel : GuiComponent
             App.sDrawing.SetLayer(Drawing.Layers.GuiComponents);
             if (m_Components[i].IsActive() && m_Components[i].IsVisible())
             {
-                // Children of a nested panel render against the outermost panel rather than this
-                // one.
-                m_Components[i].Render(parent != null ? parent : this);
+                // Children render against this panel, matching the panel-local coordinates used
+                // for input.
+                m_Components[i].Render(this);
             }
         }
     }
