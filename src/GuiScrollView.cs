@@ -124,7 +124,7 @@ public class GuiScrollView : GuiPanel
 
         // Children get the first chance at a touch, with y moved by the scroll so it matches the
         // positions they are drawn at. Only when no child takes it does the touch drive scrolling.
-        if (base.OnMessage(msg, x, y - m_ScrollPosition, value))
+        if (base.OnMessage(msg, x, y + m_ScrollPosition, value))
             return true;
 
         if (msg == GuiSystem.MessageType.TouchDown)
