@@ -102,10 +102,10 @@ public class GuiSlider : GuiComponent
         // ratio, so the gap stays visually constant across screen shapes.
         float ar = App.sDisplaySettings.AspectRatio();
         Vector2 text_pos = parent.Rect.Position;
-        // This overwrites the parent x, so the label x is in Rect's local space, unlike the bar
+        // This adds to the parent position, so the label follows the parent offset like the bar
         // drawn above.
-        text_pos.x = Rect.Position.x - w - LabelGutterX / ar; 
-        text_pos.y = Rect.PositionCentre.y - h / 2.0f;
+        text_pos.x += Rect.Position.x - w - LabelGutterX / ar; 
+        text_pos.y += Rect.PositionCentre.y - h / 2.0f;
         
         App.sDrawing.DrawText(Label, text_pos, LabelSize, Disabled ? slider_colour : tc);
     }
