@@ -75,7 +75,8 @@ public class GuiTextScroll : GuiComponent
         m_MaxHeight = TTMathf.Max(0.0f, m_MaxHeight);
         float text_height = h*m_TextFormatter.NumberOfLines();
         // Text shorter than the view is shifted by a fixed offset to honour Middle or Bottom. It
-        // is not reset, so a later Top-justified or longer text keeps the old offset.
+        // is reset first, so a later Top-justified or longer text starts with no offset.
+        m_ScrollOffset = 0.0f;
         if (text_height < Rect.Height)
         {
             if ((justify & TextFormatter.Justify.Middle) != 0)
