@@ -129,6 +129,8 @@ internal class HudArtifactKey : HudElement
 
 					AddItem(sprite_name);
 				}
+				else
+					AddItem("");
 			}
 		}
 	}
@@ -151,6 +153,11 @@ internal class HudArtifactKey : HudElement
 			Team team = Team.GetTeam("Team1");
 			Attributes attributes = new Attributes(1.0f, 1.0f, 1.0f);
 			def.ProcessSpriteInstance(sprite, attributes, team.mColours);
+		}
+		else
+		{
+			m_SpriteDefs.Add(null);
+			m_SpriteInstances.Add(null);
 		}
 	}
 }
