@@ -92,6 +92,10 @@ public class HudChatter
 				m_Paused = false;
 			}							    
 		}	
+		else
+		{
+			m_Paused = false;
+		}
 	}
 	
 	public void Update(float time)
@@ -271,7 +275,7 @@ public class HudChatter
 			// The text before the first space, tab or newline is the image token. Its first six
 			// characters ("IMAGE_") are dropped to get the resource name, and the rest becomes the
 			// chatter text.
-			if(str.Contains("IMAGE_"))
+			if(str.StartsWith("IMAGE_", StringComparison.Ordinal))
 			{
 				int i;
 				for(i=0; i<str.Length;i++)
