@@ -74,6 +74,10 @@ public class HudConsole
 				m_Paused = false;
 			}							    
 		}	
+		else
+		{
+			m_Paused = false;
+		}
 	}
 	
 	public void Update(float time)

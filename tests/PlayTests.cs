@@ -245,11 +245,16 @@ public class PlayTests
         Assert.True(GameHost.Until(() => Ship.Health < Ship.HealthMax, 120));
 
         PlayerShip dead = GameHost.Do(() => Ship);
+        // The console is paused at death with no line showing, and shows lines again after Continue.
+        HudConsole console = GameHost.Do(() => (HudConsole)typeof(HudManager).GetField("s_HudConsole", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null));
+        Assert.True(GameHost.Until(() => console.IsEmpty()));
         Kill();
         GameHost.Press(DeathPopup, GuiIds.PopupText_Button1);
         Assert.True(GameHost.Until(() => Ship != dead && Ship.IsAlive && !App.sGame.IsPaused));
         Assert.True((ShipPosition() - GameHost.Do(() => App.sPlayerState.RespawnPosition)).magnitude < 1);
         Assert.Equal(GameHost.Do(() => Ship.HealthMax), GameHost.Do(() => Ship.Health));
+        GameHost.Do(() => HudManager.AddMessage("TEXT_MESSAGE_LEVEL_UP"));
+        Assert.True(GameHost.Until(() => ((IList)typeof(HudConsole).GetField("m_VisibleMessages", Any).GetValue(console)).Count > 0, 120), "console line after Continue");
     }
 
     [Fact]
