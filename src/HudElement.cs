@@ -52,6 +52,7 @@ internal class HudElement
 
 		m_Active = false;
 		m_Time = 0;
+		m_BypassTime = false;
 	}
 
 	public virtual void Update(float time)
