@@ -38,7 +38,7 @@ class HudTargetTreesEnemies : HudWorldSelection
 
 		App.sDrawing.SetLayer(Drawing.Layers.HudPlayer);
 
-		SpriteInstance.RawLayer layer = m_SpriteInstance.GetRawLayer("Selected");
+		SpriteInstance.RawLayer layer = m_SpriteInstance != null ? m_SpriteInstance.GetRawLayer("Selected") : null;
 
 		if (layer != null)
 		{
