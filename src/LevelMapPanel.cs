@@ -1178,14 +1178,15 @@ public class LevelMapPanel : GuiPanel
 			return;
 		}
 		
-		// Re-entering the current level keeps its vortex as the arrival point; any other level
-		// clears it so the default entry is used.
+		// Re-entering the current level keeps its vortex as the arrival point; the vortex's own
+		// destination keeps the arrival vortex found in Activate, and any other level clears it
+		// so the default entry is used.
 		int oldhighlightedlevel         = FindLevelNodeIndex(m_LevelName);
 		if(m_LevelSelected              == oldhighlightedlevel)
 		{
 			m_TargetLevelVortexName     = m_LevelVortexName;
 		}
-		else
+		else if(node.m_LevelName        != m_TargetLevelName)
 		{
 			m_TargetLevelVortexName     = "";
 		}
