@@ -471,7 +471,7 @@ public class MapEffectDistanceField : MapEffect
 				uint oldFData = output[j];
 
 				// Recentre the field around 0 and save.
-				uint fieldOut2 = fieldOut - ((uint)BorderScale);
+				uint fieldOut2 = fieldOut > ((uint)BorderScale) ? fieldOut - ((uint)BorderScale) : 0u;
 
 				fieldOut2 *= 2;
 
