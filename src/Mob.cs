@@ -24,7 +24,7 @@ public class Mob
     /// </summary>
     private static int sIDCount = 1;
 
-    public bool IsPrototype { get { return (mPrototype == null); } }
+    public bool IsPrototype { get { return (mPrototype == this); } }
 
     //
     public bool IsActive { get; set; }
@@ -76,7 +76,7 @@ public class Mob
     }
 
     /// <summary>
-    /// A prototype is its own prototype, and IsPrototype is true only when mPrototype is null. The
+    /// A prototype is its own prototype, and IsPrototype is true only when mPrototype is itself. The
     /// parent chain is the one IsType follows.
     /// </summary>
     public void MakePrototype(string type, Type mobClass, Mob parent)
