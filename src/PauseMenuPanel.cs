@@ -75,7 +75,7 @@ public class PauseMenuPanel : GuiPanel
 					App.sDrawing.CleanUpGui();
 
 					// Game is paused, so resume.
-					if (App.sGame != null)
+					if (App.sGame != null && m_TransitionHint != TransitionHint.Menu)
 					{
 						App.sGame.UnpauseGame();
 					}
