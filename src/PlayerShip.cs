@@ -868,10 +868,9 @@ public class PlayerShip : Vehicle
             {
                 return false;
             }
-            // This works out to damage = healthBefore, the shield's health before the hit, so the
-            // hull takes at most what the shield had; the value the shield absorbed is not
-            // subtracted.
-            damage -= (damage - healthBefore);
+            // The shield absorbs up to its health before the hit, so the hull takes only the
+            // overflow.
+            damage -= healthBefore;
         }
 
         App.sStateManager.Set(StateManager.StateID.PlayerHealth, true);

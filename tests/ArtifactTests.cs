@@ -180,6 +180,15 @@ public class ArtifactTests
         GameHost.FlyTo(GameHost.Do(() => Ship.mPosition) + new Vector2(20, 0), 2);
         Assert.True(GameHost.Do(() => shield.mActivated && shield.mMob != null && App.sMobManager.ActiveMobs.Contains(shield.mMob)));
         Assert.True(GameHost.Do(() => (shield.mMob.mPosition - Ship.mPosition).magnitude) < 1);
+        // A hit past the shield's health: the hull takes only what the shield could not absorb.
+        float lost = GameHost.Do(() =>
+        {
+            shield.mMob.HealthModify(5 - shield.mMob.Health);
+            float before = Ship.Health;
+            Ship.AttackedBy(null, 30 / App.sPlayerState.ReceiveDamageMultiplier);
+            return before - Ship.Health;
+        });
+        Assert.Equal(25, lost, 3);
         // A later test that plays on in this game must not have its ship shielded.
         GameHost.ToMainMenu();
     }
