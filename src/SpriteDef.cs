@@ -504,8 +504,8 @@ public class SpriteDef
 					}
 				}
 				
-				// In case this layer has grown... put the attributes back to normal.
-				if (rawLayer.mGrowExtraElements)
+				// In case this layer has grown or scaled... put the attributes back to normal.
+				if (rawLayer.mGrowExtraElements || rawLayer.mMode == SpriteDef.LayerModes.Growth)
 					processingAttributes = s_attributes;
 			}
 		}
