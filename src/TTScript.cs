@@ -970,7 +970,7 @@ public class TTScript
 
 		string fileName			= parameters[0];
 
-		Load( fileName );
+		Load( fileName, true );
 	}
 
 	// ---------------------------------------
@@ -985,6 +985,11 @@ public class TTScript
 
 	void SetCB( string[] parameters )
 	{
+		if ( IsRunning == false )
+		{
+			return;
+		}
+
 		// Needs a name and at least one value. When no root is set, Set falls back to the globals.
 		if ( parameters.Length <= 1 )
 		{ 
@@ -1005,6 +1010,11 @@ public class TTScript
 
 	void AddCB( string[] parameters )
 	{
+		if ( IsRunning == false )
+		{
+			return;
+		}
+
 		if ( parameters.Length <= 1 )
 		{ 
 			throw new Exception( "Add not given enough parameters" );

@@ -25,6 +25,25 @@ public class FoundationTests
         Assert.Equal(alpha, fade.Alpha(), 3);
     }
 
+    /// <summary>
+    /// Set and Add in a skipped if branch or in a function body run only when that code runs.
+    /// </summary>
+    [Fact]
+    public void ScriptAssignmentsRunOnlyWhereTheScriptRuns()
+    {
+        string[] values = GameHost.Do(() =>
+        {
+            TTSetting root = TTScript.sRoot;
+            TTScript script = new TTScript();
+            script.Parse("SetRoot ScriptRule\nSet List first\nif ScriptRule.Unset == true\nSet Skipped 1\nAdd List skipped\nendif\nfunc AddOne\nAdd List one\nendfunc");
+            string defined = TTScript.Get("ScriptRule.List").String;
+            script.Call("AddOne");
+            TTScript.sRoot = root;
+            return new[] { defined, TTScript.Get("ScriptRule.List").String, TTScript.Exists("ScriptRule.Skipped").ToString() };
+        });
+        Assert.Equal(new[] { "first", "first,one", "False" }, values);
+    }
+
     [Fact]
     public void AngularDifferenceTakesTheShortWayRound()
     {
