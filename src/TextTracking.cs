@@ -87,8 +87,8 @@ public class TextTracking
 	public void	SetSize(float font_size, float max_font_size)
 	{
 		m_FontSize = font_size;
-		// The start scale is set equal to font_size; max_font_size is not stored.
-		m_MaxFontSize = font_size;
+		// The start scale of each character is max_font_size.
+		m_MaxFontSize = max_font_size;
 	}
 
     public void SetPosition(ZalsaLix.Vector2 positon)
@@ -195,9 +195,8 @@ public class TextTracking
         switch (m_State)
         {
             case TextState.FadeOut:
-                // Alpha follows the remaining fade time, so it reaches 0 only when the fade lasts
-                // 1 second; longer fades start above 1.
-                m_Colour.a = m_Time;
+                // Alpha is the remaining fraction of the fade time, going from 1 down to 0.
+                m_Colour.a = m_Time / m_TimeFade;
                 break;
         }
 
