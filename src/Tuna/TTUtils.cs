@@ -16,10 +16,12 @@ namespace Tuna
 		
 		static float[] sFastSqr2P1024;
 
+		static volatile bool sFastSqrReady;
+
 		public static void PreInitialiseGame()
 		{
-			// Tables fill on a pool thread; lookups made before they are assigned and filled index
-			// a null or partly zero array.
+			// Tables fill on a pool thread; lookups made before they are filled use the exact
+			// root instead.
 			ThreadPool.QueueUserWorkItem(stateInfo => {
             	// 128*128*4 = 65536 entries: sqrt of 0..16384 in steps of 0.25.
             	sFastSqr128P4 = new float[128*128*4];
@@ -53,6 +55,7 @@ namespace Tuna
 						sFastSqr2P1024[count++] = TTMathf.Sqrt(i);
 					}
 				}
+				sFastSqrReady = true;
 			});
 		}
 		
@@ -75,7 +78,7 @@ namespace Tuna
 		///
 		public static float FastSqr_2P1024_32P32_128P4(float value)
 		{
-			if (value < 128*128)
+			if (sFastSqrReady && value < 128*128)
 			{
 				// Index is in 1/1024 units so one value picks the band: e.g. 10 gives 10240, then
 				// /32 = 320 in the 1/32 table, which is sqrt(10).
@@ -288,9 +291,9 @@ namespace Tuna
 			{
 				float m = l + l - v;
 				float sv = (v - m ) / v;
-				h *= 6.0f;
+				h = (h == 1f) ? 0f : h * 6.0f;
 				// h is expected in 0..1; after scaling, the integer part picks one of six hue
-				// sectors and h = 1 falls to default, leaving grey.
+				// sectors and h = 1 wraps to 0, the same hue.
 				int sextant = (int)h;
 				float fract = h - sextant;
 				float vsf = v * sv * fract;
