@@ -560,6 +560,7 @@ public class Vehicle : Entity
 		mPacifiedTime = time;
 		// The attack damage is scaled here before the base call runs.
 		mAttackDamage *= attackMulti; 
+		mPacifiedSpeedMultiplier = speedMulti;
 		base.EnterPacified (time, attackMulti, speedMulti);
 	}
 }

@@ -183,22 +183,46 @@ public class WorldTests
         Assert.Equal(initial + 1, GameHost.Do(() => Pickup.sInitialDataCannisterCount));
         Assert.Equal(collected + 1, GameHost.Do(() => Pickup.sCollectedDataCannisterCount));
     }
-    [Fact]
-    public void ASoloShipWaitsUntilAttackedThenHuntsAndFiresAtTheShip()
+    /// <summary>
+    /// An enemy SoloShip spawned at an offset from the ship, once the ship is flown to 330,400.
+    /// </summary>
+    static SoloShip SpawnSoloShip(Vector2 offset)
     {
         InHub(() => true);
         GameHost.FlyTo(new Vector2(330, 400));
         GameHost.Frames(30);
-        Vector2 at = GameHost.Do(() => Ship.mPosition) + new Vector2(44, 0);
+        Vector2 at = GameHost.Do(() => Ship.mPosition) + offset;
         Script("SpawnSoloShip Type SoloShip Position " + at.x + " " + at.y + " Team Enemy Level 0 Path None");
         SoloShip solo = Find<SoloShip>(at);
         GameHost.Frames(30);
+        return solo;
+    }
+
+    [Fact]
+    public void ASoloShipWaitsUntilAttackedThenHuntsAndFiresAtTheShip()
+    {
+        SoloShip solo = SpawnSoloShip(new Vector2(44, 0));
         Assert.Equal("Wait", GameHost.Do(() => solo.mStateMachineData.mState.Name));
 
         float health = GameHost.Do(() => Ship.Health);
         GameHost.Do(() => solo.AttackedBy(Ship, 1));
         Assert.Equal("Hunt", GameHost.Do(() => solo.mStateMachineData.mState.Name));
         Assert.True(GameHost.Until(() => Ship.Health < health, 300));
+        GameHost.Do(() => solo.AttackedBy(null, 100000));
+    }
+
+    /// <summary>
+    /// A pacifier blast (speed 0.5, as Artifacts.cfg sets) slows a hunting ship but does not stop
+    /// it.
+    /// </summary>
+    [Fact]
+    public void APacifiedSoloShipStillClosesInOnTheShip()
+    {
+        SoloShip solo = SpawnSoloShip(new Vector2(0, 100));
+        Vector2 at = GameHost.Do(() => solo.mPosition);
+        GameHost.Do(() => { solo.AttackedBy(Ship, 1); solo.EnterPacified(20, 0.25f, 0.5f); });
+        GameHost.Frames(60);
+        Assert.True(GameHost.Do(() => solo.IsPacified && (solo.mPosition - at).magnitude > 20), "closing in");
         GameHost.Do(() => solo.AttackedBy(null, 100000));
     }
 
