@@ -670,7 +670,7 @@ public class Vortex : Entity
                     vortex.SilentLock();
                     if(!forceMessage) {
                         forceMessage = true;
-                        message = vortex.GetDefaultMessageUnlocked();
+                        message = vortex.PathChange == Attributes.Types.None ? (vortex.PathDirection == Vortex.PathDirections.Down ? "TEXT_VORTEX_LOCKED_DEEPER" : "TEXT_VORTEX_LOCKED") : "TEXT_VORTEX_LOCKED_PATH";
                     }
                 }
                 else {
