@@ -35,7 +35,18 @@ namespace ZalsaLix {
 			m_TextureType = texcoord_type;
 		}
 		public override int GetHashCode() {
-			return base.GetHashCode ();
+			unchecked {
+				int hash = 17;
+				hash = hash * 31 + m_VertexSize;
+				hash = hash * 31 + m_ColourSize;
+				hash = hash * 31 + m_NormalSize;
+				hash = hash * 31 + m_TextureSize;
+				hash = hash * 31 + (int)m_VertexType;
+				hash = hash * 31 + (int)m_ColourType;
+				hash = hash * 31 + (int)m_NormalType;
+				hash = hash * 31 + (int)m_TextureType;
+				return hash;
+			}
 		}
 
 		public override bool Equals (object other) {
