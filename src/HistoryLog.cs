@@ -506,7 +506,7 @@ public class HistoryLog : GuiPanel
             string image_name = "";
             // A text that contains an image holds its token first, up to the first space, tab or
             // newline. Everything after that character is the body text.
-            if (bin_str.Contains("IMAGE_"))
+            if (bin_str.StartsWith("IMAGE_", StringComparison.Ordinal))
             {
                 int space_index;
                 for (space_index = 0; space_index < bin_str.Length; space_index++)
