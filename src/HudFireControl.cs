@@ -40,7 +40,7 @@ class HudFireControl : HudWorldSelection
 		App.sDrawing.SetLayer(Drawing.Layers.HudPlayer);
 
 		// The Selected layer shows only while neither target flag is set.
-		SpriteInstance.RawLayer layer = m_SpriteInstance.GetRawLayer("Selected");
+		SpriteInstance.RawLayer layer = m_SpriteInstance != null ? m_SpriteInstance.GetRawLayer("Selected") : null;
 
 		if (layer != null)
 		{
