@@ -5,7 +5,7 @@ using Xunit;
 using ZalsaLix;
 
 /// <summary>
-/// Artifacts (J26-J28) in the entry level Hub: a free Health artifact at 176,400 and a mature
+/// Artifacts in the entry level Hub: a free Health artifact at 176,400 and a mature
 /// friendly artifact tree at 96,448, driven by touches on the running program.
 /// </summary>
 public class ArtifactTests

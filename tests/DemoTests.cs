@@ -1,7 +1,7 @@
 using Xunit;
 
 /// <summary>
-/// The demo build (J41), run on a copy of Application/ with App.Demo on. A new game starts in
+/// The demo build, run on a copy of Application/ with App.Demo on. A new game starts in
 /// Demo_1 beside its vortex Onward, whose exit leads back to Demo_1.
 /// </summary>
 [Trait("Category", "Demo")]

@@ -6,7 +6,7 @@ using Tuna;
 using Xunit;
 
 /// <summary>
-/// Developer jobs (J43-J58), run on a copy of Application/ with Debug.DeveloperMode and
+/// Developer jobs, run on a copy of Application/ with Debug.DeveloperMode and
 /// Debug.HasGamePad on: the developer panel, the prompt, the debug pad bindings of Debug.cfg and
 /// the editor camera, in the first debug level (Debug.Levels, Hub).
 /// </summary>

@@ -4,7 +4,7 @@ using Sce.PlayStation.Core.Input;
 using Xunit;
 
 /// <summary>
-/// Front-end menu jobs (J4-J12) and the preferences part of J42, driven by touches on the running
+/// Front-end menu jobs and the preferences, driven by touches on the running
 /// program.
 /// </summary>
 public class MenuTests

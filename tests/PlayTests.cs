@@ -7,7 +7,7 @@ using Xunit;
 using ZalsaLix;
 
 /// <summary>
-/// Playing a level (J13-J19, J34) in the entry level Hub, driven by touches on the running
+/// Playing a level in the entry level Hub, driven by touches on the running
 /// program. Hub: the player colony Home around 256,256 (a new game arrives at the first vortex,
 /// EnergyPath at 256,64), terraform tree at 256,320 (head leaf
 /// about 10 above), rock at x 112-144 y 208-304, energy 10 at 256,170 and 110 at 360,160, an
@@ -166,7 +166,7 @@ public class PlayTests
 
         Assert.Equal(App.State.Game, GameHost.AppState());
         Assert.Equal("Hub", GameHost.Do(() => Level.sFilename));
-        // J34: with no vortex the ship arrives at Level.Player.StartPosition, in view.
+        // With no vortex the ship arrives at Level.Player.StartPosition, in view.
         Vector2 start = GameHost.Do(() => TTScript.Get("Level.Player.StartPosition").Vector2);
         Vortex vortex = GameHost.Do(() => (Vortex)App.sMobManager.ActiveMobs.Find(m => m is Vortex));
         Vector2 arrival = vortex != null ? vortex.mPosition : start;

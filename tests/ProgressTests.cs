@@ -9,8 +9,8 @@ using Xunit;
 using ZalsaLix;
 
 /// <summary>
-/// Messages, story and tutorials (J32, J33), the pause menu and its progress log and Quit
-/// (J36-J38), sound (J40) and the profile (J42), driven by touches on the running program. Hub's
+/// Messages, story and tutorials, the pause menu and its progress log and Quit, sound and the
+/// profile, driven by touches on the running program. Hub's
 /// OnPickup script shows a Message, a PlayerMessage, a StoryMessagePopup and a Tutorial when the
 /// health pickup at 360,360 is taken.
 /// </summary>

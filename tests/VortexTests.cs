@@ -5,7 +5,7 @@ using Xunit;
 using ZalsaLix;
 
 /// <summary>
-/// Vortex jumps, the level map, the three paths and the end of the game (J29-J31, J34), driven by
+/// Vortex jumps, the level map, the three paths and the end of the game, driven by
 /// touches on the running program. Hub: path starts EnergyPath 256,64 (spawned first), StrengthPath
 /// 448,64, SpeedPath 64,64. A path's first level (E1, ST1, S1): Onward 256,200, ToHub 256,256; its
 /// second (E2, ST2, S2): the path end 256,200, Back 256,256 (LevelNodes.cfg links them).
@@ -104,7 +104,7 @@ public class VortexTests
     public void AVortexJumpOpensTheMapAndPlayArrivesAtTheTargetsLinkedVortex()
     {
         Fresh();
-        // J34: a new game arrives at the hub's first vortex.
+        // A new game arrives at the hub's first vortex.
         Assert.True((ShipPosition() - At("EnergyPath")).magnitude < 1);
         DateTime before = DateTime.UtcNow.AddSeconds(-1);
 
@@ -142,7 +142,7 @@ public class VortexTests
         Assert.True(GameHost.Do(() => App.sPlayerState.IsEnergyPathComplete() && !App.sPlayerState.IsReturnToHub()));
         Assert.Equal(Attributes.Types.None, GameHost.Do(() => App.sPlayerState.AttributeSpecialisation));
         Assert.Equal(0, GameHost.Do(() => App.sPlayerState.LevelUpIndex));
-        // J34: back at the hub vortex the ship last left by.
+        // Back at the hub vortex the ship last left by.
         Assert.True((ShipPosition() - At("EnergyPath")).magnitude < 1);
     }
 

@@ -4,7 +4,7 @@ using Xunit;
 using ZalsaLix;
 
 /// <summary>
-/// The world in play (J20-J25) in the entry level Hub: the hidden player colony Hideout Hub.cfg
+/// The world in play in the entry level Hub: the hidden player colony Hideout Hub.cfg
 /// places at 464,464, the enemy colony Thicket at 448,176 with one tree at 448,184, and mobs a
 /// test places as a level script would, through the script parser (SpawnFlora, SpawnSeedlings,
 /// SpawnEntities, SpawnDataCan lines) in the free south-east, clear of Hub's own things.
