@@ -1,134 +1,383 @@
+using System;
 using System.Collections.Generic;
-using ZalsaLix;
+using System.Reflection;
 using Tuna;
 
 /// <summary>
-/// Per-vehicle runtime data: one slot per rule kind, so two rules of the same kind in one state
-/// share and overwrite it.
+/// Holds named AI state machines parsed from a settings script; each machine owns its states, and
+/// per-creature progress lives in AIStateMachineData, so one machine can drive many creatures.
 /// </summary>
-public class AIStateMachineData
+public class AIStateMachine
 {
-  public AIStateMachineData(Vehicle vehicle)
-  {
-    mVehicle = vehicle;
-  }
+    private static Dictionary<string, AIStateMachine>	sStateMachines;
 
-  public Vehicle mVehicle;
-  public AIState mState;
+    private static AIStateMachine						sCurrentStateMachine;
+    private static AIState								sCurrentState;
 
-  public AIRuleTimer.Data mTimerData = new AIRuleTimer.Data();
-  public AIRulePlayerRange.Data mPlayerRangeData = new AIRulePlayerRange.Data();
-  public AIRuleAttack.Data mAttackData = new AIRuleAttack.Data();
-  public AIRuleExplode.Data mExplodeData = new AIRuleExplode.Data();
-  public AIRuleRandom.Data mRandomData = new AIRuleRandom.Data();
-}
+    public string mName;
+    public AIState mInitialState;
 
-/// <summary>
-/// AIState - Defines a state for an AIStateMachine. This includes...
-///         - mRules - AIRules used in this state. These are the transitions.
-///         - mEvents - AIEvents used in this state. These can possibly perform transitions.
-///         - Behaviour - state can be assigned a steering behaviour.
-///         - Sprite - state can be assigned a sprite.
-/// </summary>
-public class AIState
-{
-  public AIState()
-  {
-    // Negative Drag marks it unset.
-    Drag = -1.0f;
-    mRules = new List<AIRule>(4);
-    mEvents = new List<AIEvent>(4);
-  }
+    public Dictionary<string, AIState> mStates;
 
-  // Script access vars
-
-  public string Name { get; set; }
-
-  public string Behaviour { get; set; }
-
-  public string TargetBehaviour { get; set; }
-
-  public string Sprite { get; set; }
-
-  public float SpeedMulti { get; set; }
-
-  public float AccelerationMulti { get; set; }
-
-  public float Drag { get; set; }
-
-  // Game Engine
-
-  public void Enter(AIStateMachineData stateMachineData)
-  {
-    // Every rule's Enter runs, so each rule's data is reset on entry.
-    foreach (AIRule rule in mRules)
-      rule.Enter(stateMachineData);
-  }
-
-  /// <summary>
-  /// Returns the next state to transition to or null to stay in this state.
-  /// </summary>
-  public AIState Update(AIStateMachineData stateMachineData, float time)
-  {
-    // Check for state change
-    foreach (AIRule rule in mRules)
+    public AIStateMachine(string name)
     {
-      // Rules run in list order and the first transition wins; later rules get no Update that
-      // frame, so their timers do not tick.
-      AIState nextState = rule.Update(stateMachineData, time);
-      if (nextState != null)
-        return nextState;
+        mName		= name;
+        mStates     = new Dictionary<string, AIState>(4);
     }
 
-    return null;
-  }
- 
-  public void Exit(AIStateMachineData stateMachineData)
-  {
-    foreach (AIRule rule in mRules)
-      rule.Exit(stateMachineData);
-  }
-
-  /// <summary>
-  /// Called when this unit is attacked... return a new state to switch state, or null to do nothing
-  /// </summary>
-  public AIState OnAttacked(AIStateMachineData stateMachineData, Entity entity)
-  {
-    foreach (AIEvent rule in mEvents)
+    public static void InitialiseApp()
     {
-      // The first event returning a state wins; later events are not told of the attack.
-      AIState nextState = rule.OnAttacked(stateMachineData, entity);
-      if (nextState != null)
-        return nextState;
+        // Registers script keyword handlers; the callbacks below rely on script order: a machine
+        // line, then its state lines, then rules and events for the latest state.
+        TTScript.AddKeywordDelegate("AddAIStateMachine",    AddAIStateMachineCB);
+        TTScript.AddKeywordDelegate("AddAIState",           AddAIStateCB);
+        TTScript.AddKeywordDelegate("AddAIRule",            AddAIRuleCB);
+        TTScript.AddKeywordDelegate("AddAIEvent",           AddAIEventCB);
+
+        // Must run before LoadGameConfiguration, which clears this dictionary and would otherwise
+        // hit a null.
+        sStateMachines = new Dictionary<string, AIStateMachine>(16);
     }
 
-    return null;
-  }
-
-  public AIState OnFloraAttacked(AIStateMachineData stateMachineData, Entity entity)
-  {
-    foreach (AIEvent rule in mEvents)
+    public static void LoadGameConfiguration()
     {
-      AIState nextState = rule.OnFloraAttacked(stateMachineData, entity);
-      if (nextState != null)
-        return nextState;
+        // Reloading drops every machine from a previous load, so duplicate-name checks only apply
+        // within one file.
+        sStateMachines.Clear();
+        sCurrentStateMachine = null;
+        App.sGlobalParser.Load("/Application/Settings/AI.cfg", false);
+
+        foreach (var stateMachine in sStateMachines.Values)
+        {
+            foreach (var state in stateMachine.mStates.Values)
+            {
+                // Rules and events are initialised only after the whole file is parsed, so they
+                // can refer to states defined later in the same machine.
+                foreach (var rule in state.mRules)
+                {
+                    rule.Initialise(stateMachine, state);
+                }
+
+                foreach (var behaviourEvent in state.mEvents)
+                {
+                    behaviourEvent.Initialise(stateMachine, state);
+                }
+            }
+            // The name lookup is discarded once rules and events are linked; adding states or
+            // looking them up by name after loading would fail.
+            stateMachine.mStates = null;
+        }
     }
 
-    return null;
-  }
+    public void Start(AIStateMachineData stateMachineData)
+    {
+        Start(stateMachineData, mInitialState);
+    }
 
-  public void UpdateDebug(AIStateMachineData stateMachineData)
-  {
-    foreach (AIRule rule in mRules)
-      rule.UpdateDebug(stateMachineData);
-  }
+    public void Start(AIStateMachineData stateMachineData, AIState state)
+    {
+        Enter(stateMachineData, state);
+    }
 
-  public void RenderDebug(AIStateMachineData stateMachineData)
-  {
-    foreach (AIRule rule in mRules)
-      rule.RenderDebug(stateMachineData);
-  }
+    /// <summary>
+    /// The state is assigned before its Enter runs, so Enter and the vehicle config read already
+    /// see the new state. A null target is only reported, and the old state stays current without
+    /// its Exit being undone.
+    /// </summary>
+    private void Enter(AIStateMachineData stateMachineData, AIState state)
+    {
+        if (state != null)
+        {
+            stateMachineData.mState = state;
+            state.Enter(stateMachineData);
+            stateMachineData.mVehicle.ReadAIStateConfig(state);
+        }
+        else
+        {
+            TTDebug.Error(stateMachineData.mState + " is trying to change to a non existent state!");
+        }
+    }
 
-  public List<AIRule> mRules; // Game Engine Use
-  public List<AIEvent> mEvents; // Game Engine Use
+    /// <summary>
+    /// Returns true only when the current state asked for a transition; Exit of the old state
+    /// always runs before Enter of the new one.
+    /// </summary>
+    public bool Update(AIStateMachineData stateMachineData, float time)
+    {
+        if (stateMachineData.mState != null)
+        {
+            AIState newState = stateMachineData.mState.Update(stateMachineData, time);
+            if (newState != null)
+            {
+                Exit(stateMachineData);
+                Enter(stateMachineData, newState);
+                return true;
+            }
+        }
+        return false;
+    }
+
+    private void Exit(AIStateMachineData stateMachineData)
+    {
+        if (stateMachineData.mState != null)
+        {
+            stateMachineData.mState.Exit(stateMachineData);
+        }
+    }
+
+    /// <summary>
+    /// Forces a transition regardless of what the current state's rules say.
+    /// </summary>
+    public void Change(AIStateMachineData stateMachineData, AIState state)
+    {
+        Exit(stateMachineData);
+        Enter(stateMachineData, state);
+    }
+
+    public bool OnAttacked(AIStateMachineData stateMachineData, Entity entity)
+    {
+        if (stateMachineData.mState != null)
+        {
+            AIState newState = stateMachineData.mState.OnAttacked(stateMachineData, entity);
+            if (newState != null)
+            {
+                Exit(stateMachineData);
+                Enter(stateMachineData, newState);
+                return true;
+            }
+        }
+        return false;
+    }
+
+    public bool OnFloraAttacked(AIStateMachineData stateMachineData, Entity entity)
+    {
+        if (stateMachineData.mState != null)
+        {
+            AIState newState = stateMachineData.mState.OnFloraAttacked(stateMachineData, entity);
+            if (newState != null)
+            {
+                Exit(stateMachineData);
+                Enter(stateMachineData, newState);
+                return true;
+            }
+        }
+        return false;
+    }
+
+    public void UpdateDebug(AIStateMachineData stateMachineData)
+    {
+        if (stateMachineData.mState != null)
+        {
+            stateMachineData.mVehicle.StatRecordLine("~Cg~AI:~Cw~{0} ~Cg~State:~Cw~{1}", mName, stateMachineData.mState.Name);
+            stateMachineData.mState.UpdateDebug(stateMachineData);
+        }
+    }
+
+    public void RenderDebug(AIStateMachineData stateMachineData)
+    {
+        if (stateMachineData.mState != null)
+        {
+            stateMachineData.mState.RenderDebug(stateMachineData);
+        }
+    }
+
+    /// <summary>
+    /// Returns null for an unknown name rather than throwing.
+    /// </summary>
+    public static AIStateMachine GetAIStateMachine(string name)
+    {
+        AIStateMachine stateMachine;
+        sStateMachines.TryGetValue(name, out stateMachine);
+        return stateMachine;
+    }
+
+//=============================================================================
+// Scriptable Properties Setup
+//=============================================================================
+
+    private static void AddAIStateMachineCB(string[] parameters)
+    {
+        // Machine names must be unique within one load; a repeat stops loading with an exception.
+        string name = parameters[0];
+        if (!sStateMachines.ContainsKey(name))
+        {
+            sCurrentStateMachine = new AIStateMachine(name);
+            sStateMachines.Add(name, sCurrentStateMachine);
+        }
+        else
+        {
+            throw new Exception("AIStateMachine already defined:" + name);
+        }
+    }
+
+    private static void AddAIStateCB(string[] parameters)
+    {
+        // Parameters arrive as name/value pairs, so the loop steps by two; an odd count leaves the
+        // last name without a value and throws out of range.
+        sCurrentState = new AIState();
+
+        try 
+        {
+            Type type = sCurrentState.GetType();
+            int length = parameters.Length;
+            for (int i = 0; i < length; ++i)
+            {
+                string propName = parameters[i++];
+                string propVal  = parameters[i];
+                if (propName != "")
+                {
+                    // An unknown property name gives a null PropertyInfo, which is passed on
+                    // unchecked; any failure is rethrown with the state name.
+                    PropertyInfo info = type.GetProperty(propName);
+                    TTScript.ReadProperty(sCurrentState, info, propVal);
+                }
+            }
+        }
+        catch (Exception e) 
+        { 
+            throw new Exception("AIState syntax error:" + sCurrentState.Name + " " + e.Message); 
+        }
+
+        // The first state declared for a machine becomes its initial state.
+        if (sCurrentStateMachine.mInitialState == null)
+        {
+            sCurrentStateMachine.mInitialState = sCurrentState;
+        }
+
+		// A state line before any machine line makes sCurrentStateMachine null and throws here.
+		if (!sCurrentStateMachine.mStates.ContainsKey(sCurrentState.Name))
+		{
+            sCurrentStateMachine.mStates.Add(sCurrentState.Name, sCurrentState);
+		}
+		else
+		{
+			throw new Exception("AIState already defined:" + sCurrentState.Name);
+		}
+    }
+
+    private static void AddAIRuleCB(string[] parameters)
+    {
+        AIRule aiRule	= null;
+
+        int length = parameters.Length;
+        for (int i = 0; i < length; ++i)
+        {
+            string propName = parameters[i];
+            // The "Type" pair picks the concrete class by naming convention: "Type Foo" creates
+            // AIRuleFoo, and "Foo" must also parse as an AIRuleType value, ignoring case.
+            if (string.Compare(propName, "Type", true) == 0)
+            {
+                string type = parameters[i + 1];
+                string sType = "AIRule" + type;
+
+				try
+				{
+					Type ruleType = Type.GetType(sType);
+		            aiRule = (AIRule)Activator.CreateInstance(ruleType);
+					aiRule.mType = (AIRuleType)Enum.Parse(typeof(AIRuleType), type, true);
+				}
+				catch (Exception)
+				{
+					throw new Exception("AIRule type error:" + type + " in State: " + sCurrentState.Name);
+				}
+
+                // Zero out that parameter name and value
+                parameters[i] = "";
+                // Blanking the pair keeps the generic property loop below from treating "Type" as
+                // a property to set.
+                parameters[i + 1] = "";
+                break;
+            }
+        }
+
+        if (aiRule == null)
+        {
+            throw new Exception("AIRule syntax error in State:" + sCurrentState.Name);
+        }
+
+        try
+        {
+            Type type = aiRule.GetType();
+            length = parameters.Length;
+            for (int i = 0; i < length; ++i)
+            {
+                string propName = parameters[i++];
+                string propVal  = parameters[i];
+                if (propName != "")
+                {
+                    PropertyInfo info = type.GetProperty(propName);
+                    TTScript.ReadProperty(aiRule, info, propVal);
+                }
+            }
+        }
+        catch (Exception e)
+        {
+            throw new Exception("AIRule syntax error in State:" + sCurrentState.Name + " " + e.Message);
+        }
+
+        // Rules attach to the most recently declared state, whichever machine it belongs to.
+        sCurrentState.mRules.Add(aiRule);
+    }
+
+    private static void AddAIEventCB(string[] parameters)
+    {
+        AIEvent aiEvent = null;
+
+        int length = parameters.Length;
+        for (int i = 0; i < length; ++i)
+        {
+            string propName = parameters[i];
+            // Same convention as rules: "Type Foo" creates AIEventFoo and parses "Foo" as an
+            // AIEventType.
+            if (string.Compare(propName, "Type", true) == 0)
+            {
+                string type = parameters[i + 1];
+                string sType = "AIEvent" + type;
+
+                try
+                {
+                    Type ruleType = Type.GetType(sType);
+                    aiEvent = (AIEvent)Activator.CreateInstance(ruleType);
+                    aiEvent.mType = (AIEventType)Enum.Parse(typeof(AIEventType), type, true);
+                }
+                catch (Exception)
+                {
+                    throw new Exception("AIEvent type error:" + type + " in State: " + sCurrentState.Name);
+                }
+
+                // Zero out that parameter name and value
+                parameters[i] = "";
+                parameters[i + 1] = "";
+                break;
+            }
+        }
+
+        if (aiEvent == null)
+        {
+            throw new Exception("AIEvent syntax error in State:" + sCurrentState.Name);
+        }
+
+        try
+        {
+            Type type = aiEvent.GetType();
+            length = parameters.Length;
+            for (int i = 0; i < length; ++i)
+            {
+                string propName = parameters[i++];
+                string propVal = parameters[i];
+                if (propName != "")
+                {
+                    PropertyInfo info = type.GetProperty(propName);
+                    TTScript.ReadProperty(aiEvent, info, propVal);
+                }
+            }
+        }
+        catch (Exception e)
+        {
+            throw new Exception("AIEvent syntax error in State:" + sCurrentState.Name + " " + e.Message);
+        }
+
+        // Events attach to the most recently declared state.
+        sCurrentState.mEvents.Add(aiEvent);
+    }
 }
