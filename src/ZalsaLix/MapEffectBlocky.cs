@@ -333,7 +333,7 @@ namespace ZalsaLix
             TTDebug.Profile("Block map");
 
 
-            // When blurring, the block map is blurred from blockMapOutput into tempOutput.
+            // When blurring, blockMapOutput is blurred in place, with tempOutput as scratch.
             if (mBlockBlur)
             {
                 MapEffectManager.GaussianBlurFast(blockMapOutput, tempOutput, TextureSize);
