@@ -1,6 +1,7 @@
 using ZalsaLix;
 using Tuna;
 using System;
+using D = GuiDefinitions.Defs;
 
 public class ArtifactPanel : GuiPanel
 {
@@ -348,7 +349,7 @@ public class ArtifactPanel : GuiPanel
 			{
 				switch((int)value)
 				{
-					case 19: // OK
+					case (int)D.GUI_ID_BUTTON_GENERIC_OK:
 					{
 						// Pause, Options -> exit
 
@@ -391,7 +392,7 @@ public class ArtifactPanel : GuiPanel
 					}
 					return true;
 						
-					case 86: // Equip
+					case (int)D.GUI_ID_BUTTON_ARTIFACT_EQUIP:
 					{
 						EquipArtifact(m_SelectedArtifact);
 
@@ -401,7 +402,7 @@ public class ArtifactPanel : GuiPanel
 					}
 					return true;
 						
-					case 87: // Unequip
+					case (int)D.GUI_ID_BUTTON_ARTIFACT_UNEQUIP:
 					{
 						UnequipArtifact(m_SelectedArtifact);
 
@@ -452,7 +453,7 @@ public class ArtifactPanel : GuiPanel
 
 		// Description text
 		ZalsaLix.Vector2 gui_pos	= new ZalsaLix.Vector2(0.02f, 0.05f);
-		guitext						= AddComponent("GuiText", 85, true, true) as GuiText;
+		guitext						= AddComponent("GuiText", (int)D.GUI_ID_TEXT_ARTIFACT_TITLE, true, true) as GuiText;
 		guitext.Rect				= new GuiRect(gui_pos.x, gui_pos.y, 0.96f, 0.1f, false);
 		guitext.Label				= App.sLocale.GetText("TEXT_ARTIFACTMENU_TITLE");
 		guitext.LabelSize			= title_font;
@@ -461,7 +462,7 @@ public class ArtifactPanel : GuiPanel
 
 		// Subtitle
 		gui_pos						= new ZalsaLix.Vector2(0.12f, 0.2f);
-		guitext						= AddComponent("GuiText", 90, true, true) as GuiText;
+		guitext						= AddComponent("GuiText", (int)D.GUI_ID_TEXT_ARTIFACT_INFO_TITLE, true, true) as GuiText;
 		guitext.Rect				= new GuiRect(gui_pos.x, gui_pos.y, 0.35f, 0.18f, false);
 		guitext.LabelSize			= title_font;
 		guitext.Colour				= ZalsaLix.Color.white;
@@ -469,7 +470,7 @@ public class ArtifactPanel : GuiPanel
 
 		// Main info body text
 		gui_pos						= new ZalsaLix.Vector2(0.02f, 0.38f);
-		GuiTextScroll guitextscroll	= AddComponent("GuiTextScroll", 91, true, true) as GuiTextScroll;
+		GuiTextScroll guitextscroll	= AddComponent("GuiTextScroll", (int)D.GUI_ID_TEXT_ARTIFACT_INFO_BODY, true, true) as GuiTextScroll;
 		guitextscroll.Rect			= new GuiRect(gui_pos.x, gui_pos.y, 0.4f, 0.29f, false);
 		guitextscroll.LabelSize		= info_font;
 		guitextscroll.Colour		= ZalsaLix.Color.white;
@@ -484,7 +485,7 @@ public class ArtifactPanel : GuiPanel
 
 			tofs					= -1.0f;
 
-			guibutton				= AddComponent("GuiButton", 19, true, true) as GuiButton;
+			guibutton				= AddComponent("GuiButton", (int)D.GUI_ID_BUTTON_GENERIC_OK, true, true) as GuiButton;
 			guibutton.Rect			= new GuiRect(0, 0, button_w*0.5f/aspect, button_h, false);
 			guibutton.Label			= App.sLocale.GetText("TEXT_ARTIFACTMENU_OK");
 			guibutton.LabelSize		= button_font;
@@ -492,11 +493,11 @@ public class ArtifactPanel : GuiPanel
 			guibutton.Animated		= true;
 
 			// A bit of a hack, but I don't know how best to extend the system to cover this
-			LayoutControlsVertically(19, 19, new ZalsaLix.Vector2(0,edgegutter), ygutter, GuiAnchor.Left|GuiAnchor.Bottom);
+			LayoutControlsVertically((int)D.GUI_ID_BUTTON_GENERIC_OK, (int)D.GUI_ID_BUTTON_GENERIC_OK, new ZalsaLix.Vector2(0,edgegutter), ygutter, GuiAnchor.Left|GuiAnchor.Bottom);
 
 			tofs					= -1.0f;
 
-			guibutton				= AddComponent("GuiButton", 86, true, true) as GuiButton;
+			guibutton				= AddComponent("GuiButton", (int)D.GUI_ID_BUTTON_ARTIFACT_EQUIP, true, true) as GuiButton;
 			guibutton.Rect			= new GuiRect(0, 0, button_w/aspect, button_h, false);
 			guibutton.Label			= App.sLocale.GetText("TEXT_ARTIFACTMENU_EQUIP");
 			guibutton.LabelSize		= button_font;
@@ -507,9 +508,9 @@ public class ArtifactPanel : GuiPanel
 			guibutton.UnselectedColour		= new ZalsaLix.Color(0.44f, 0.64f, 0.50f, 1.0f);
 			guibutton.DisabledColour		= new ZalsaLix.Color(0.44f, 0.64f, 0.50f, 1.0f);
 
-			LayoutControlsVertically(86, 86, new ZalsaLix.Vector2(0,0.68f), ygutter, GuiAnchor.Left);
+			LayoutControlsVertically((int)D.GUI_ID_BUTTON_ARTIFACT_EQUIP, (int)D.GUI_ID_BUTTON_ARTIFACT_EQUIP, new ZalsaLix.Vector2(0,0.68f), ygutter, GuiAnchor.Left);
 
-			guibutton				= AddComponent("GuiButton", 87, true, true) as GuiButton;
+			guibutton				= AddComponent("GuiButton", (int)D.GUI_ID_BUTTON_ARTIFACT_UNEQUIP, true, true) as GuiButton;
 			guibutton.Rect			= new GuiRect(0, 0, button_w/aspect, button_h, false);
 			guibutton.Label			= App.sLocale.GetText("TEXT_ARTIFACTMENU_UNEQUIP");
 			guibutton.LabelSize		= button_font;
@@ -520,9 +521,9 @@ public class ArtifactPanel : GuiPanel
 			guibutton.UnselectedColour		= new ZalsaLix.Color(0.44f, 0.64f, 0.50f, 1.0f);
 			guibutton.DisabledColour		= new ZalsaLix.Color(0.44f, 0.64f, 0.50f, 1.0f);
 
-			LayoutControlsVertically(87, 87, new ZalsaLix.Vector2(0,0.68f), ygutter, GuiAnchor.Left);
+			LayoutControlsVertically((int)D.GUI_ID_BUTTON_ARTIFACT_UNEQUIP, (int)D.GUI_ID_BUTTON_ARTIFACT_UNEQUIP, new ZalsaLix.Vector2(0,0.68f), ygutter, GuiAnchor.Left);
 
-			guibutton				= AddComponent("GuiButton", 88, true, true) as GuiButton;
+			guibutton				= AddComponent("GuiButton", (int)D.GUI_ID_BUTTON_ARTIFACT_LOCKED, true, true) as GuiButton;
 			guibutton.Rect			= new GuiRect(0, 0, button_w/aspect, button_h, false);
 			guibutton.Label			= App.sLocale.GetText("TEXT_ARTIFACTMENU_LOCKED");
 			guibutton.LabelSize		= button_font;
@@ -534,9 +535,9 @@ public class ArtifactPanel : GuiPanel
 			guibutton.UnselectedColour		= new ZalsaLix.Color(0.64f, 0.20f, 0.20f, 1.0f);
 			guibutton.DisabledColour		= new ZalsaLix.Color(0.64f, 0.20f, 0.20f, 1.0f);
 
-			LayoutControlsVertically(88, 88, new ZalsaLix.Vector2(0,0.68f), ygutter, GuiAnchor.Left);
+			LayoutControlsVertically((int)D.GUI_ID_BUTTON_ARTIFACT_LOCKED, (int)D.GUI_ID_BUTTON_ARTIFACT_LOCKED, new ZalsaLix.Vector2(0,0.68f), ygutter, GuiAnchor.Left);
 
-			guibutton				= AddComponent("GuiButton", 89, true, true) as GuiButton;
+			guibutton				= AddComponent("GuiButton", (int)D.GUI_ID_BUTTON_ARTIFACT_FULL, true, true) as GuiButton;
 			guibutton.Rect			= new GuiRect(0, 0, button_w/aspect, button_h, false);
 			guibutton.Label			= App.sLocale.GetText("TEXT_ARTIFACTMENU_FULL");
 			guibutton.LabelSize		= button_font;
@@ -548,14 +549,14 @@ public class ArtifactPanel : GuiPanel
 			guibutton.UnselectedColour		= new ZalsaLix.Color(0.64f, 0.20f, 0.20f, 1.0f);
 			guibutton.DisabledColour		= new ZalsaLix.Color(0.64f, 0.20f, 0.20f, 1.0f);
 
-			LayoutControlsVertically(89, 89, new ZalsaLix.Vector2(0,0.68f), ygutter, GuiAnchor.Left);
+			LayoutControlsVertically((int)D.GUI_ID_BUTTON_ARTIFACT_FULL, (int)D.GUI_ID_BUTTON_ARTIFACT_FULL, new ZalsaLix.Vector2(0,0.68f), ygutter, GuiAnchor.Left);
 		}
 
 		{
 			ZalsaLix.Vector2 pos						= new ZalsaLix.Vector2(0.02f+(0.06f/aspect), 0.26f);		
 			pos.y										+= 0.03f;
 
-			GuiSprite guisprite							= AddComponent("GuiSprite", 92, true, true) as GuiSprite;
+			GuiSprite guisprite							= AddComponent("GuiSprite", (int)D.GUI_ID_SPRITE_ARTIFACT_INFO_ICON, true, true) as GuiSprite;
 			guisprite.Rect								= new GuiRect(pos.x, pos.y, 0.12f/aspect, 0.12f, true);
 			guisprite.SetSprite("");
 			guisprite.SetSpriteScale((sprite_scale));
@@ -702,7 +703,7 @@ public class ArtifactPanel : GuiPanel
 
 	void UpdateDoneButton()
 	{
-		GuiButton guibutton				= Find(19) as GuiButton;
+		GuiButton guibutton				= Find((int)D.GUI_ID_BUTTON_GENERIC_OK) as GuiButton;
 
 		int filled_slots				= 0;
 		for(int s=0;s<m_MaxActiveSlots;s++)
@@ -830,18 +831,18 @@ public class ArtifactPanel : GuiPanel
 	void UpdateSelectedMenu()
 	{
 		// Normalise all selected buttons
-		GuiButton guibutton				= Find(86) as GuiButton;
+		GuiButton guibutton				= Find((int)D.GUI_ID_BUTTON_ARTIFACT_EQUIP) as GuiButton;
 		guibutton.Animation.Out();
 		guibutton.Disabled				= true;
 
-		guibutton						= Find(87) as GuiButton;
+		guibutton						= Find((int)D.GUI_ID_BUTTON_ARTIFACT_UNEQUIP) as GuiButton;
 		guibutton.Animation.Out();
 		guibutton.Disabled				= true;
 
-		guibutton						= Find(88) as GuiButton;
+		guibutton						= Find((int)D.GUI_ID_BUTTON_ARTIFACT_LOCKED) as GuiButton;
 		guibutton.Animation.Out();
 
-		guibutton						= Find(89) as GuiButton;
+		guibutton						= Find((int)D.GUI_ID_BUTTON_ARTIFACT_FULL) as GuiButton;
 		guibutton.Animation.Out();
 
 		if(m_SelectedArtifact == -1)
@@ -860,13 +861,13 @@ public class ArtifactPanel : GuiPanel
 			{
 				if(IsArtifactEquippedSlotEditable(artifact))
 				{
-					guibutton			= Find(87) as GuiButton;
+					guibutton			= Find((int)D.GUI_ID_BUTTON_ARTIFACT_UNEQUIP) as GuiButton;
 					guibutton.Animation.In();
 					guibutton.Disabled	= false;
 				}
 				else
 				{
-					guibutton			= Find(88) as GuiButton;
+					guibutton			= Find((int)D.GUI_ID_BUTTON_ARTIFACT_LOCKED) as GuiButton;
 					guibutton.Animation.In();
 				}
 			}
@@ -874,13 +875,13 @@ public class ArtifactPanel : GuiPanel
 			{
 				if(IsEmptySlotAvailable())
 				{	
-					guibutton			= Find(86) as GuiButton;
+					guibutton			= Find((int)D.GUI_ID_BUTTON_ARTIFACT_EQUIP) as GuiButton;
 					guibutton.Animation.In();
 					guibutton.Disabled	= false;
 				}
 				else
 				{
-					guibutton			= Find(89) as GuiButton;
+					guibutton			= Find((int)D.GUI_ID_BUTTON_ARTIFACT_FULL) as GuiButton;
 					guibutton.Animation.In();
 				}
 			}
@@ -889,9 +890,9 @@ public class ArtifactPanel : GuiPanel
 
 	void UpdateSelectedArtifact()
 	{
-		GuiSprite guisprite				= Find(92) as GuiSprite;
-		GuiText guilabel				= Find(90) as GuiText;
-		GuiTextScroll guitextscroll		= Find(91) as GuiTextScroll;
+		GuiSprite guisprite				= Find((int)D.GUI_ID_SPRITE_ARTIFACT_INFO_ICON) as GuiSprite;
+		GuiText guilabel				= Find((int)D.GUI_ID_TEXT_ARTIFACT_INFO_TITLE) as GuiText;
+		GuiTextScroll guitextscroll		= Find((int)D.GUI_ID_TEXT_ARTIFACT_INFO_BODY) as GuiTextScroll;
 
 		if(m_SelectedArtifact != -1)
 		{

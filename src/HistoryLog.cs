@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using Tuna;
+using D = GuiDefinitions.Defs;
 
 /// <summary>
 /// Historylog which is shown when the player wants to read information that has been collected in the story process.
@@ -58,7 +59,7 @@ public class HistoryLog : GuiPanel
 
         Alpha = m_Fade.Alpha();
 
-        GuiScrollView scrollview = Find(18) as GuiScrollView;
+        GuiScrollView scrollview = Find((int)D.GUI_ID_VIEW_HISTORY_LOG) as GuiScrollView;
 
         /* Move backgorund out of the screen
          * If done elseways the animation overlaps with the popup animation */
@@ -175,10 +176,10 @@ public class HistoryLog : GuiPanel
             int id = (int)value;
             switch (id)
             {
-                case 19:    // close
+                case (int)D.GUI_ID_BUTTON_GENERIC_OK:
                     Hide();
                     return true;
-                case 97:    // dock
+                case (int)D.GUI_ID_BUTTON_HISTORYLOG_ACTION:
                     Hide();
                     m_DockPlayer = true;
                     return true;
@@ -218,7 +219,7 @@ public class HistoryLog : GuiPanel
 
         /* title */
         Vector2 pos = new Vector2(0.02f, 0);
-        guit = AddComponent("GuiText", 96, true) as GuiText;
+        guit = AddComponent("GuiText", (int)D.GUI_ID_TEXT_HISTORYLOG_TITLE, true) as GuiText;
         guit.Rect = new GuiRect(pos.x, pos.y, 0.45f, 0.1f, false);
         switch (m_Mode)
         {
@@ -253,7 +254,7 @@ public class HistoryLog : GuiPanel
             pos.x = (1 - view_width) / 2;
             pos.y = 0.12f;
 
-            guis = AddComponent("GuiScrollView", 18, true) as GuiScrollView;
+            guis = AddComponent("GuiScrollView", (int)D.GUI_ID_VIEW_HISTORY_LOG, true) as GuiScrollView;
             guis.Rect = new GuiRect(pos.x, pos.y, view_width, view_height, false);
             guis.HasBorder = true;
             guis.HasBackground = true;
@@ -269,7 +270,7 @@ public class HistoryLog : GuiPanel
             pos.x = (1 - view_width) / 2;
             pos.y = 0.12f;
 
-            guis = AddComponent("GuiScrollView", 18, true) as GuiScrollView;
+            guis = AddComponent("GuiScrollView", (int)D.GUI_ID_VIEW_HISTORY_LOG, true) as GuiScrollView;
             guis.Rect = new GuiRect(pos.x, pos.y, view_width, view_height, false);
 
             guis.HasBorder = true;
@@ -286,7 +287,7 @@ public class HistoryLog : GuiPanel
             pos.x = (1 - view_width) / 2;
             pos.y = 0.12f;
 
-            guis = AddComponent("GuiScrollView", 18, true) as GuiScrollView;
+            guis = AddComponent("GuiScrollView", (int)D.GUI_ID_VIEW_HISTORY_LOG, true) as GuiScrollView;
             guis.Rect = new GuiRect(pos.x, pos.y, view_width, view_height, false);
 
             guis.HasBorder = true;
@@ -307,7 +308,7 @@ public class HistoryLog : GuiPanel
             pos.x = (1 - view_width) / 2;
             pos.y = 0.12f;
 
-            guis = AddComponent("GuiScrollView", 18, true) as GuiScrollView;
+            guis = AddComponent("GuiScrollView", (int)D.GUI_ID_VIEW_HISTORY_LOG, true) as GuiScrollView;
             guis.Rect = new GuiRect(pos.x, pos.y, view_width, view_height, false);
 
             guis.HasBorder = true;
@@ -327,7 +328,7 @@ public class HistoryLog : GuiPanel
             pos.x = (1 - view_width) / 2;
             pos.y = 0.12f;
 
-            guis = AddComponent("GuiScrollView", 18, true) as GuiScrollView;
+            guis = AddComponent("GuiScrollView", (int)D.GUI_ID_VIEW_HISTORY_LOG, true) as GuiScrollView;
             guis.Rect = new GuiRect(pos.x, pos.y, view_width, view_height, false);
 
             guis.HasBorder = true;
@@ -347,7 +348,7 @@ public class HistoryLog : GuiPanel
             pos.x = (1 - view_width) / 2;
             pos.y = 0.12f;
 
-            guis = AddComponent("GuiScrollView", 18, true) as GuiScrollView;
+            guis = AddComponent("GuiScrollView", (int)D.GUI_ID_VIEW_HISTORY_LOG, true) as GuiScrollView;
             guis.Rect = new GuiRect(pos.x, pos.y, view_width, view_height, false);
 
             guis.HasBorder = true;
@@ -360,7 +361,7 @@ public class HistoryLog : GuiPanel
         /* back button */
         pos.x = 0.5f;
         pos.y = 0.92f;
-        GuiButton guib = AddComponent("GuiButton", 19, true) as GuiButton;
+        GuiButton guib = AddComponent("GuiButton", (int)D.GUI_ID_BUTTON_GENERIC_OK, true) as GuiButton;
         guib.Rect = new GuiRect(pos.x, pos.y, btn_width / ratio, btn_height, true);
         guib.Label = App.sLocale.GetText("TEXT_GENERIC_OK");
         guib.LabelSize = faa_button;
@@ -380,7 +381,7 @@ public class HistoryLog : GuiPanel
             pos.y = 0.92f;
             // Dock uses id 97, which OnMessage handles by hiding the panel and setting
             // m_DockPlayer.
-            guib = AddComponent("GuiButton", 97, true) as GuiButton;
+            guib = AddComponent("GuiButton", (int)D.GUI_ID_BUTTON_HISTORYLOG_ACTION, true) as GuiButton;
             guib.Rect = new GuiRect(pos.x, pos.y, btn_width / ratio, btn_height, true);
             guib.Label = App.sLocale.GetText("TEXT_HISTORYLOG_DOCK");
             guib.LabelSize = faa_button;
@@ -435,7 +436,7 @@ public class HistoryLog : GuiPanel
         Disabled = true;
 
         // The scroll view is disabled separately because it gets messages on its own.
-        GuiScrollView guis = Find(18) as GuiScrollView;
+        GuiScrollView guis = Find((int)D.GUI_ID_VIEW_HISTORY_LOG) as GuiScrollView;
         if (guis != null)
         {
             guis.Disabled = true;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using ZalsaLix;
 using Tuna;
+using D = GuiDefinitions.Defs;
 
 public class HudManager
 {
@@ -576,7 +577,7 @@ public class HudManager
 
                 switch (lSelection)
                 {
-                    case 19:
+                    case (int)D.GUI_ID_BUTTON_GENERIC_OK:
                         {
                             // The debug level-up flag is saved before Respawn and applied again
                             // afterwards through the global parser, so that it survives the
@@ -602,7 +603,7 @@ public class HudManager
                         }
                         break;
 
-                    case 20:
+                    case (int)D.GUI_ID_BUTTON_GENERIC_CANCEL:
                         // Progress is saved before Quit.
                         App.sPlayerState.SaveProgress(true);
                         App.sGame.Quit();

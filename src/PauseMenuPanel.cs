@@ -1,4 +1,5 @@
 using ZalsaLix;
+using D = GuiDefinitions.Defs;
 
 /// <summary>
 /// Pause menu shown over a paused game. While a sub panel or the quit popup is open, Update only
@@ -114,7 +115,7 @@ public class PauseMenuPanel : GuiPanel
 			
 			switch(id)
 			{
-			case 69: // QUIT
+			case (int)D.GUI_ID_BUTTON_PAUSEMENU_QUIT:
 				{
 					// Input stays blocked until UpdatePopup re-enables it on Cancel or hides the
 					// menu on OK.
@@ -124,7 +125,7 @@ public class PauseMenuPanel : GuiPanel
 				}
 				break;
 
-			case 68: // OPTIONS
+			case (int)D.GUI_ID_BUTTON_PAUSEMENU_OPTIONS:
 				{
 					// Menu hint keeps the background fade, sound and game pause in place while
 					// another menu opens.
@@ -141,13 +142,13 @@ public class PauseMenuPanel : GuiPanel
 				}
 				break;
 
-			case 64: // ARTIFACTS
+			case (int)D.GUI_ID_BUTTON_PAUSEMENU_ARTIFACTS:
 				{
 					Artifacts();
 				}
 				break;
 
-			case 65: // PROGRESS
+			case (int)D.GUI_ID_BUTTON_PAUSEMENU_PROGRESS:
 				{
 					m_TransitionHint = TransitionHint.Menu;
 					Hide();
@@ -163,20 +164,20 @@ public class PauseMenuPanel : GuiPanel
 				break;
 
 			// Hide runs before the state change so this panel starts its fade-out first.
-			case 63: // CURRENT_MISSION
+			case (int)D.GUI_ID_BUTTON_PAUSEMENU_MAP:
 				m_TransitionHint = TransitionHint.Menu;
 				Hide();
 				App.sStateManager.Set(StateManager.StateID.PlayerLevelMap, true);
 				break;
 
-			case 66: // RESUME
+			case (int)D.GUI_ID_BUTTON_PAUSEMENU_RESUME:
 				{
 					m_TransitionHint = TransitionHint.Game;
 					Hide();
 				}
 				break;
 
-			case 67: // HELP
+			case (int)D.GUI_ID_BUTTON_PAUSEMENU_HELP:
 				{
 					m_TransitionHint = TransitionHint.Menu;
 					Hide();
@@ -218,7 +219,7 @@ public class PauseMenuPanel : GuiPanel
 
 		// Title.
 		{
-			GuiText text = AddComponent("GuiText", 62) as GuiText;
+			GuiText text = AddComponent("GuiText", (int)D.GUI_ID_TEXT_PAUSEMENU_TITLE) as GuiText;
 			text.Rect = new GuiRect(0.02f, 0.05f, 0.45f, 0.1f);
 			text.Label = App.sLocale.GetText("TEXT_PAUSEMENU_TITLE");
 			text.LabelSize = TITLE_FONT_SIZE;
@@ -236,7 +237,7 @@ public class PauseMenuPanel : GuiPanel
 
 			// Top.
 			
-			GuiButton t1 = AddComponent("GuiButton", 63) as GuiButton;
+			GuiButton t1 = AddComponent("GuiButton", (int)D.GUI_ID_BUTTON_PAUSEMENU_MAP) as GuiButton;
 			// Widths are divided by aspect so buttons keep the same on-screen shape at any aspect
 			// ratio.
 			t1.Rect = new GuiRect(position.x, position.y, BUTTON_WIDTH / aspect, BUTTON_HEIGHT, true);
@@ -246,7 +247,7 @@ public class PauseMenuPanel : GuiPanel
 			t1.Animated = true;
 			offset += 1;
 			
-			GuiButton t2 = AddComponent("GuiButton", 64) as GuiButton;
+			GuiButton t2 = AddComponent("GuiButton", (int)D.GUI_ID_BUTTON_PAUSEMENU_ARTIFACTS) as GuiButton;
 			t2.Rect = new GuiRect(position.x, position.y, BUTTON_WIDTH / aspect, BUTTON_HEIGHT, true);
 			t2.Label = App.sLocale.GetText("TEXT_PAUSEMENU_ARTIFACTS");
 			t2.LabelSize = BUTTON_FONT_SIZE;
@@ -254,7 +255,7 @@ public class PauseMenuPanel : GuiPanel
 			t2.Animated = true;
 			offset += 1;
 
-			GuiButton t3 = AddComponent("GuiButton", 65) as GuiButton;
+			GuiButton t3 = AddComponent("GuiButton", (int)D.GUI_ID_BUTTON_PAUSEMENU_PROGRESS) as GuiButton;
 			t3.Rect = new GuiRect(position.x, position.y, BUTTON_WIDTH / aspect, BUTTON_HEIGHT, true);
 			t3.Label = App.sLocale.GetText("TEXT_PAUSEMENU_PROGRESS");
 			t3.LabelSize = BUTTON_FONT_SIZE;
@@ -262,21 +263,21 @@ public class PauseMenuPanel : GuiPanel
 			t3.Animated = true;
 			offset += 1;
 
-			GuiButton t4 = AddComponent("GuiButton", 66) as GuiButton;
+			GuiButton t4 = AddComponent("GuiButton", (int)D.GUI_ID_BUTTON_PAUSEMENU_RESUME) as GuiButton;
 			t4.Rect = new GuiRect(position.x, position.y, BACK_BUTTON_WIDTH / aspect, BUTTON_HEIGHT, true);
 			t4.Label = App.sLocale.GetText("TEXT_PAUSEMENU_RESUME");
 			t4.LabelSize = BUTTON_FONT_SIZE;
 			t4.Animation.Relative = new Vector2(offset, 0);
 			t4.Animated = true;
 
-			LayoutControlsVertically(63, 65, new Vector2(0.0f, 0.0f), Y_GUTTER, GuiAnchor.Right | GuiAnchor.Middle);
-			LayoutControlsVertically(66, 66, new Vector2(0.0f, EDGE_GUTTER), Y_GUTTER, GuiAnchor.Right | GuiAnchor.Bottom);
+			LayoutControlsVertically((int)D.GUI_ID_BUTTON_PAUSEMENU_MAP, (int)D.GUI_ID_BUTTON_PAUSEMENU_PROGRESS, new Vector2(0.0f, 0.0f), Y_GUTTER, GuiAnchor.Right | GuiAnchor.Middle);
+			LayoutControlsVertically((int)D.GUI_ID_BUTTON_PAUSEMENU_RESUME, (int)D.GUI_ID_BUTTON_PAUSEMENU_RESUME, new Vector2(0.0f, EDGE_GUTTER), Y_GUTTER, GuiAnchor.Right | GuiAnchor.Bottom);
 
 			// Bottom.
 
 			offset += 1;
 
-			GuiButton b1 = AddComponent("GuiButton", 67) as GuiButton;
+			GuiButton b1 = AddComponent("GuiButton", (int)D.GUI_ID_BUTTON_PAUSEMENU_HELP) as GuiButton;
 			b1.Rect = new GuiRect(position.x, position.y, BUTTON_WIDTH / aspect, BUTTON_HEIGHT, true);
 			b1.Label = App.sLocale.GetText("TEXT_PAUSEMENU_HELP");
 			b1.LabelSize = BUTTON_FONT_SIZE;
@@ -284,7 +285,7 @@ public class PauseMenuPanel : GuiPanel
 			b1.Animated = true;
 			offset += 1;
 			
-			GuiButton b2 = AddComponent("GuiButton", 68) as GuiButton;
+			GuiButton b2 = AddComponent("GuiButton", (int)D.GUI_ID_BUTTON_PAUSEMENU_OPTIONS) as GuiButton;
 			b2.Rect = new GuiRect(position.x, position.y, BUTTON_WIDTH / aspect, BUTTON_HEIGHT, true);
 			b2.Label = App.sLocale.GetText("TEXT_PAUSEMENU_OPTIONS");
 			b2.LabelSize = BUTTON_FONT_SIZE;
@@ -292,15 +293,15 @@ public class PauseMenuPanel : GuiPanel
 			b2.Animated = true;
 			offset += 1;
 
-			GuiButton b3 = AddComponent("GuiButton", 69) as GuiButton;
+			GuiButton b3 = AddComponent("GuiButton", (int)D.GUI_ID_BUTTON_PAUSEMENU_QUIT) as GuiButton;
 			b3.Rect = new GuiRect(position.x, position.y, BACK_BUTTON_WIDTH / aspect, BUTTON_HEIGHT, true);
 			b3.Label = App.sLocale.GetText("TEXT_PAUSEMENU_QUIT");
 			b3.LabelSize = BUTTON_FONT_SIZE;
 			b3.Animation.Relative = new Vector2(-offset, 0);
 			b3.Animated = true;
 
-			LayoutControlsVertically(67, 68, new Vector2(0.0f, EDGE_GUTTER), Y_GUTTER, GuiAnchor.Left | GuiAnchor.Middle);
-			LayoutControlsVertically(69, 69, new Vector2(0.0f, EDGE_GUTTER), Y_GUTTER, GuiAnchor.Left | GuiAnchor.Bottom);
+			LayoutControlsVertically((int)D.GUI_ID_BUTTON_PAUSEMENU_HELP, (int)D.GUI_ID_BUTTON_PAUSEMENU_OPTIONS, new Vector2(0.0f, EDGE_GUTTER), Y_GUTTER, GuiAnchor.Left | GuiAnchor.Middle);
+			LayoutControlsVertically((int)D.GUI_ID_BUTTON_PAUSEMENU_QUIT, (int)D.GUI_ID_BUTTON_PAUSEMENU_QUIT, new Vector2(0.0f, EDGE_GUTTER), Y_GUTTER, GuiAnchor.Left | GuiAnchor.Bottom);
 		}
 
 		Animation.Relative = new Vector2(0.0f, -1.0f);
@@ -342,7 +343,7 @@ public class PauseMenuPanel : GuiPanel
 		}
 
 		// Disable the Quit button, if we are in a 'Permadeath Level', and the player ship is dead 
-		GuiButton quit_button = Find(69) as GuiButton;
+		GuiButton quit_button = Find((int)D.GUI_ID_BUTTON_PAUSEMENU_QUIT) as GuiButton;
 		if ( App.sPlayerState.DifficultyMode == PlayerState.DifficultyModes.PermaDeath && 
 	         App.sGame.mPlayerShip != null && 
 		     ! App.sGame.mPlayerShip.IsAlive )
@@ -355,7 +356,7 @@ public class PauseMenuPanel : GuiPanel
 		}
 
 		// Help is disabled when no tutorial has been seen yet.
-		GuiButton help_button = Find(67) as GuiButton;
+		GuiButton help_button = Find((int)D.GUI_ID_BUTTON_PAUSEMENU_HELP) as GuiButton;
 		if (App.sPlayerState.TutorialsBin.Count == 0)
 		{
 			help_button.Disabled = true;
@@ -484,7 +485,7 @@ public class PauseMenuPanel : GuiPanel
 			switch (selected)
 			{
 			// OK Button.
-			case 19: // GuiPopupTextBox.ID_BUTTON_OK:
+			case (int)D.GUI_ID_BUTTON_GENERIC_OK:
 				switch (m_PopupHint)
 			{
 				case PopupHint.None:
@@ -529,7 +530,7 @@ public class PauseMenuPanel : GuiPanel
 				break;
 				
 				// Cancel Button.
-			case 20: // GuiPopupTextBox.ID_BUTTON_CANCEL:
+			case (int)D.GUI_ID_BUTTON_GENERIC_CANCEL:
 				switch (m_PopupHint)
 			{
 				case PopupHint.Quit:

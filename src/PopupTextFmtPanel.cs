@@ -1,4 +1,5 @@
 using ZalsaLix;
+using D = GuiDefinitions.Defs;
 
 /// <summary>
 /// Scrollable formatted page with an OK button. Title and Content are localised as they are set, so
@@ -39,7 +40,7 @@ public class PopupTextFmtPanel : GuiPanel
 		}
 
 		// Keep the scroll view in step with the panel fade.
-		GuiScrollView scroll_view = Find(17) as GuiScrollView;
+		GuiScrollView scroll_view = Find((int)D.GUI_ID_VIEW_POPUP_CONTENT) as GuiScrollView;
 		if (scroll_view != null)
 		{
 			scroll_view.Alpha = Alpha;
@@ -114,7 +115,7 @@ public class PopupTextFmtPanel : GuiPanel
 			int id = (int)value;
 			switch (id)
 			{
-			case 19: // GuiPopupTextBox.ID_BUTTON_OK
+			case (int)D.GUI_ID_BUTTON_GENERIC_OK:
 					Hide();
 				return true;
 			}
@@ -149,7 +150,7 @@ public class PopupTextFmtPanel : GuiPanel
 		{
 			Vector2 position = new Vector2(0.02f, 0.0f);
 			
-			GuiText text = AddComponent("GuiText", 93) as GuiText;
+			GuiText text = AddComponent("GuiText", (int)D.GUI_ID_TEXT_POPUPFMT_TITLE) as GuiText;
 			text.Rect = new GuiRect(position.x, position.y, 0.45f, 0.1f);
 			// m_Title was already localised by the setter and is passed through GetText again.
 			text.Label = App.sLocale.GetText(m_Title);
@@ -165,7 +166,7 @@ public class PopupTextFmtPanel : GuiPanel
 			position.x = 0.5f;
 			position.y = 0.92f;
 			
-			GuiButton text = AddComponent("GuiButton", 19) as GuiButton;
+			GuiButton text = AddComponent("GuiButton", (int)D.GUI_ID_BUTTON_GENERIC_OK) as GuiButton;
 			text.Rect = new GuiRect(position.x, position.y, BUTTON_WIDTH / aspect, BUTTON_HEIGHT, true);
 			text.Label = App.sLocale.GetText("TEXT_GENERIC_OK");
 			text.LabelSize = BUTTON_FONT_SIZE;
@@ -177,7 +178,7 @@ public class PopupTextFmtPanel : GuiPanel
 			position.x = (1.0f - VIEW_WIDTH) / 2.0f;
 			position.y = 0.12f;
 
-			GuiScrollView scroll_view = AddComponent("GuiScrollView", 17) as GuiScrollView;
+			GuiScrollView scroll_view = AddComponent("GuiScrollView", (int)D.GUI_ID_VIEW_POPUP_CONTENT) as GuiScrollView;
 			scroll_view.Rect = new GuiRect(position.x, position.y, VIEW_WIDTH, VIEW_HEIGHT);
 
 			scroll_view.HasBorder = false;
@@ -235,7 +236,7 @@ public class PopupTextFmtPanel : GuiPanel
 		}
 		
 		// Find scroll text view if exists.
-		GuiScrollView scroll_view = Find(17) as GuiScrollView;
+		GuiScrollView scroll_view = Find((int)D.GUI_ID_VIEW_POPUP_CONTENT) as GuiScrollView;
 		if (scroll_view != null)
 		{
 			scroll_view.Disabled = true;

@@ -1,4 +1,5 @@
 using ZalsaLix;
+using D = GuiDefinitions.Defs;
 
 /// <summary>
 /// Text dialog with a title, body and one or two buttons. Setters must be called before Create,
@@ -141,12 +142,12 @@ public class PopupTextPanel : GuiPanel
 			int id = (int)value;
 			switch (id)
 			{
-			case 19: // GuiPopupTextBox.ID_BUTTON_OK
+			case (int)D.GUI_ID_BUTTON_GENERIC_OK:
 				m_ButtonSelected = 19;
 				Hide();
 				return true;
 				
-			case 20: // GuiPopupTextBox.ID_BUTTON_CANCEL
+			case (int)D.GUI_ID_BUTTON_GENERIC_CANCEL:
 				m_ButtonSelected = 20;
 				Hide();
 				return true;
@@ -185,7 +186,7 @@ public class PopupTextPanel : GuiPanel
 
 			float height = 0.1f;
 			
-			GuiText text = AddComponent("GuiText", 94) as GuiText;
+			GuiText text = AddComponent("GuiText", (int)D.GUI_ID_TEXT_POPUP_TITLE) as GuiText;
 			text.Rect = new GuiRect(position.x, position.y, 0.45f, height);
 			text.Label = App.sLocale.GetText(m_TitleText);
 			text.LabelSize = TITLE_FONT_SIZE;
@@ -207,7 +208,7 @@ public class PopupTextPanel : GuiPanel
 			// rect.
 			float height = Rect.Height - last_bottom - BUTTON_HEIGHT - EDGE_GUTTER - (2 * TEXT_GUTTER);
 
-			GuiTextScroll text = AddComponent("GuiTextScroll", 95) as GuiTextScroll;
+			GuiTextScroll text = AddComponent("GuiTextScroll", (int)D.GUI_ID_TEXT_POPUP_BODY) as GuiTextScroll;
 			text.Rect = new GuiRect(position.x, position.y, Rect.Width - ((TEXT_GUTTER / aspect) * 2), height);
 			
 			text.HasScrollPosition = true; // Default false.
@@ -234,7 +235,7 @@ public class PopupTextPanel : GuiPanel
 			Vector2 position = Vector2.zero;
 	
 			// Button 1.
-			GuiButton text1 = AddComponent("GuiButton", 19) as GuiButton;
+			GuiButton text1 = AddComponent("GuiButton", (int)D.GUI_ID_BUTTON_GENERIC_OK) as GuiButton;
 			text1.Rect = new GuiRect(position.x, position.y, BUTTON_WIDTH / aspect, BUTTON_HEIGHT, true);
 			text1.Label = App.sLocale.GetText(m_ButtonOkText);
 			text1.LabelSize = BUTTON_FONT_SIZE;
@@ -242,7 +243,7 @@ public class PopupTextPanel : GuiPanel
 			// Button 2.
 			if (m_ButtonCount > 1)
 			{
-				GuiButton text2 = AddComponent("GuiButton", 20) as GuiButton;
+				GuiButton text2 = AddComponent("GuiButton", (int)D.GUI_ID_BUTTON_GENERIC_CANCEL) as GuiButton;
 				text2.Rect = new GuiRect(position.x, position.y, BUTTON_WIDTH / aspect, BUTTON_HEIGHT, true);
 				text2.Label = App.sLocale.GetText(m_ButtonCancelText);
 				text2.LabelSize = BUTTON_FONT_SIZE;

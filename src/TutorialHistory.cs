@@ -1,5 +1,6 @@
 using ZalsaLix;
 using System;
+using D = GuiDefinitions.Defs;
 
 /// <summary>
 /// Cycles through all tutorial popups seen by the player.
@@ -114,7 +115,7 @@ public class TutorialHistory : GuiPanel
             int id = (int)value;
             switch (id)
             {
-                case 19:    // close
+                case (int)D.GUI_ID_BUTTON_GENERIC_OK:
                     // The popup is hidden together with the panel so it fades alongside it instead
                     // of staying on screen.
                     if (m_Popup != null)
@@ -123,10 +124,10 @@ public class TutorialHistory : GuiPanel
                     }
                     Hide();
                     return true;
-                case 21:    // next
+                case (int)D.GUI_ID_BUTTON_GENERIC_NEXT:
                     Next();
                     return true;
-                case 22:    // previous
+                case (int)D.GUI_ID_BUTTON_GENERIC_PREVIOUS:
                     Previous();
                     return true;
             }
@@ -159,21 +160,21 @@ public class TutorialHistory : GuiPanel
         /* close button */
         pos.x = 0.5f;
         pos.y = 0.92f;
-        guib = AddComponent("GuiButton", 19, true) as GuiButton;
+        guib = AddComponent("GuiButton", (int)D.GUI_ID_BUTTON_GENERIC_OK, true) as GuiButton;
         guib.Rect = new GuiRect(pos.x, pos.y, btn_width / ratio, btn_height, true);
         guib.Label = App.sLocale.GetText("TEXT_GENERIC_OK");
         guib.LabelSize = faa_button;
 
         /* previous button */
         pos.x = 0.2f;
-        guib = AddComponent("GuiButton", 22, true) as GuiButton;
+        guib = AddComponent("GuiButton", (int)D.GUI_ID_BUTTON_GENERIC_PREVIOUS, true) as GuiButton;
         guib.Rect = new GuiRect(pos.x, pos.y, btn_width / ratio, btn_height, true);
         guib.Label = App.sLocale.GetText("TEXT_GENERIC_PREVIOUS");
         guib.LabelSize = faa_button;
 
         /* next button */
         pos.x = 0.8f;
-        guib = AddComponent("GuiButton", 21, true) as GuiButton;
+        guib = AddComponent("GuiButton", (int)D.GUI_ID_BUTTON_GENERIC_NEXT, true) as GuiButton;
         guib.Rect = new GuiRect(pos.x, pos.y, btn_width / ratio, btn_height, true);
         guib.Label = App.sLocale.GetText("TEXT_GENERIC_NEXT");
         guib.LabelSize = faa_button;
@@ -295,8 +296,8 @@ public class TutorialHistory : GuiPanel
         // This holds the last valid index, not the count. With 4 entries it is 3, so Next is
         // hidden at index 3.
         int count = App.sPlayerState.TutorialsBin.Count - 1;
-        GuiButton btn_next = Find(21) as GuiButton;
-        GuiButton btn_prev = Find(22) as GuiButton;
+        GuiButton btn_next = Find((int)D.GUI_ID_BUTTON_GENERIC_NEXT) as GuiButton;
+        GuiButton btn_prev = Find((int)D.GUI_ID_BUTTON_GENERIC_PREVIOUS) as GuiButton;
 
         // When there are zero or one entries, both navigation buttons are hidden.
         if (count > 0)
