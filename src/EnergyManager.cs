@@ -320,7 +320,7 @@ public class EnergyManager
             // Particles heading for a plant use CollectColour, wandering ones use Colour.
             Color colour = (energy.mTerraformTree == null) ? Colour : CollectColour;
 
-            App.sDrawing.ParticleCircle(48, energy.mPosition, scale, colour);
+            App.sDrawing.ParticleCircle((int)ResourceManager.Textures.ParticleGlow, energy.mPosition, scale, colour);
         }
     }
 

@@ -136,7 +136,7 @@ public class HistoryLog : GuiPanel
         
         if (m_RenderAsPopup)
         {
-                App.sDrawing.RectColLR(74, Rect.Position + new Vector2(0.4f, 0.05f), 0.8f, 0.1f,
+                App.sDrawing.RectColLR((int)ResourceManager.Textures.UISoftCircle, Rect.Position + new Vector2(0.4f, 0.05f), 0.8f, 0.1f,
                                         new Color(1, 1, 1, 0.5f * Alpha), new Color(1, 1, 1, 0.0f));
 
         }
@@ -147,7 +147,7 @@ public class HistoryLog : GuiPanel
         if (!m_RenderAsPopup)
         {
             App.sDrawing.SetLayer(Drawing.Layers.GuiBackground);
-            App.sDrawing.RectColLR(74, Rect.Position + new Vector2(0.4f, 0.05f), 0.8f, 0.1f,
+            App.sDrawing.RectColLR((int)ResourceManager.Textures.UISoftCircle, Rect.Position + new Vector2(0.4f, 0.05f), 0.8f, 0.1f,
                                             new Color(1, 1, 1, 0.5f * Alpha), new Color(1, 1, 1, 0.0f));
         }
         

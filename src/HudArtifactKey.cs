@@ -68,8 +68,8 @@ internal class HudArtifactKey : HudElement
 		render_pos.y += (p_height/2.0f);
 
 		App.sDrawing.SetLayer(Drawing.Layers.HudBackground);
-		App.sDrawing.Rect(74, render_pos, ElementWidth, p_height, HUD_PANEL_BORDER, col);
-		App.sDrawing.Rect(74, render_pos + new Vector2(0.0f, p_height / 4.0f * 3.0f / 2.0f), ElementWidth, p_height / 4.0f, HUD_PANEL_BORDER, col);
+		App.sDrawing.Rect((int)ResourceManager.Textures.UISoftCircle, render_pos, ElementWidth, p_height, HUD_PANEL_BORDER, col);
+		App.sDrawing.Rect((int)ResourceManager.Textures.UISoftCircle, render_pos + new Vector2(0.0f, p_height / 4.0f * 3.0f / 2.0f), ElementWidth, p_height / 4.0f, HUD_PANEL_BORDER, col);
 
 		Color fontcol = Color.white;
 		fontcol.a = FadeAlpha;

@@ -213,10 +213,10 @@ public class HudChatter
         // Backing.
         Color panelCol = new Color(0.1f, 0.1f, 0.1f, TRANSITION_SPEED * m_Transition.Alpha());
         App.sDrawing.SetLayer(Drawing.Layers.HudBackground);
-        App.sDrawing.Rect(74, where, size.x, size.y, PANEL_BORDER, panelCol);
+        App.sDrawing.Rect((int)ResourceManager.Textures.UISoftCircle, where, size.x, size.y, PANEL_BORDER, panelCol);
 
         Color outlineCol = new Color(1f, 1f, 1f, TRANSITION_SPEED * m_Transition.Alpha());
-        App.sDrawing.Rect(76, where, size.x, size.y, OUTLINE_BORDER, outlineCol);
+        App.sDrawing.Rect((int)ResourceManager.Textures.UIOutline, where, size.x, size.y, OUTLINE_BORDER, outlineCol);
 
 		// An empty m_ImageName means no picture. The outline is still drawn when the image failed
 		// to load.
@@ -229,7 +229,7 @@ public class HudChatter
 				App.sDrawing.GuiImage(m_ImageResource.mId, new Vector2(where.x - (size.x - m_ImageWidth)/2, where.y), m_ImageWidth, m_PanelHeight, imageColour);
 			}
 			
-			App.sDrawing.Rect(76, new Vector2(where.x - (size.x - m_ImageWidth)/2, where.y), m_ImageWidth, size.y, OUTLINE_BORDER, outlineCol);
+			App.sDrawing.Rect((int)ResourceManager.Textures.UIOutline, new Vector2(where.x - (size.x - m_ImageWidth)/2, where.y), m_ImageWidth, size.y, OUTLINE_BORDER, outlineCol);
 		}
 		
 		float y = where.y - size.y/2;

@@ -215,7 +215,7 @@ public class HudConsole
         // Backing.
         Color panelCol = new Color(0.1f, 0.1f, 0.1f, TRANSITION_SPEED * m_Transition.Alpha());
         App.sDrawing.SetLayer(Drawing.Layers.HudBackground);
-        App.sDrawing.Rect(74, where, size.x, size.y, PANEL_BORDER, panelCol);
+        App.sDrawing.Rect((int)ResourceManager.Textures.UISoftCircle, where, size.x, size.y, PANEL_BORDER, panelCol);
 
         
         // Calculate the line to start on

@@ -59,10 +59,10 @@ internal class HudLevelUp : HudElement
 		render_pos.y += (height/2.0f);
 
 		App.sDrawing.SetLayer(Drawing.Layers.HudBackground);
-		App.sDrawing.Rect(74, render_pos, ElementWidth, height, HUD_PANEL_BORDER, col);
+		App.sDrawing.Rect((int)ResourceManager.Textures.UISoftCircle, render_pos, ElementWidth, height, HUD_PANEL_BORDER, col);
 		// A second strip a quarter of the panel height, centred three eighths of the height below
 		// the panel centre.
-		App.sDrawing.Rect(74, render_pos + new Vector2(0.0f, height / 4.0f * 3.0f / 2.0f), ElementWidth, height / 4.0f, HUD_PANEL_BORDER, col);
+		App.sDrawing.Rect((int)ResourceManager.Textures.UISoftCircle, render_pos + new Vector2(0.0f, height / 4.0f * 3.0f / 2.0f), ElementWidth, height / 4.0f, HUD_PANEL_BORDER, col);
 
 		Color fontcol = Color.white;
 		fontcol.a = FadeAlpha;

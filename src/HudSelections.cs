@@ -254,7 +254,7 @@ internal class HudArtifact : HudWorldSelection
             if (!is_collected.Usable)
             {
                 c = new ZalsaLix.Color(1.0f, 0.25f, 0.25f, 0.7f * alpha);
-                App.sDrawing.Sprite(74, Drawing.DrawTypes.RotateCenterHotspot, pos,
+                App.sDrawing.Sprite((int)ResourceManager.Textures.UISoftCircle, Drawing.DrawTypes.RotateCenterHotspot, pos,
                     0.0f, HalfWidth, HalfWidth * 2.0f, c, c, 0.0f);
             }
             if (!is_collected.mActivated)
@@ -262,12 +262,12 @@ internal class HudArtifact : HudWorldSelection
                 // Also dims the red tint when the artifact is both unusable and not activated,
                 // since c may already be the red colour here.
                 c.a = c.a * 0.7f;
-                App.sDrawing.Sprite(74, Drawing.DrawTypes.RotateCenterHotspot, pos,
+                App.sDrawing.Sprite((int)ResourceManager.Textures.UISoftCircle, Drawing.DrawTypes.RotateCenterHotspot, pos,
                     0.0f, HalfWidth * 0.75f, HalfWidth * 0.75f * 2.0f, c, c, 0.0f);
             }
             else
             {                
-                App.sDrawing.Sprite(74, Drawing.DrawTypes.RotateCenterHotspot, pos,
+                App.sDrawing.Sprite((int)ResourceManager.Textures.UISoftCircle, Drawing.DrawTypes.RotateCenterHotspot, pos,
                     0.0f, HalfWidth, HalfWidth * 2.0f, c, c, 0.0f);
             }
         }
@@ -508,14 +508,14 @@ internal class HudArtifactEquip : HudScreenSelection
         {
             ZalsaLix.Color m = new ZalsaLix.Color(0.2f, 0.2f, 0.2f, 0.5f * alpha);
             hw *= 0.75f;
-            App.sDrawing.Sprite(75, Drawing.DrawTypes.RotateCenterHotspot, pos,
+            App.sDrawing.Sprite((int)ResourceManager.Textures.UIHardCircle, Drawing.DrawTypes.RotateCenterHotspot, pos,
                 0.0f, hw, hw * 2.0f, m, m, 0.0f);
             return;
         }
         else
         {
             ZalsaLix.Color m = new ZalsaLix.Color(0.2f, 0.2f, 0.2f, 0.7f * alpha);
-            App.sDrawing.Sprite(76, Drawing.DrawTypes.RotateCenterHotspot, pos,
+            App.sDrawing.Sprite((int)ResourceManager.Textures.UIOutline, Drawing.DrawTypes.RotateCenterHotspot, pos,
                 0.0f, hw, hw * 2.0f, m, m, 0.0f);
         }
 
@@ -531,14 +531,14 @@ internal class HudArtifactEquip : HudScreenSelection
             {
                 float m_halfwidth = 0.1f;
                 ZalsaLix.Color cl = new ZalsaLix.Color(0.1f, 0.1f, 0.1f, 0.5f * alpha);
-                App.sDrawing.Sprite(74, Drawing.DrawTypes.RotateCenterHotspot, pos,
+                App.sDrawing.Sprite((int)ResourceManager.Textures.UISoftCircle, Drawing.DrawTypes.RotateCenterHotspot, pos,
                     0.0f, m_halfwidth, m_halfwidth * 2.0f, cl, cl, 0.0f);
             }
             if (m_Used)
             {
                 float m_halfwidth = 0.1f;
                 ZalsaLix.Color cl = new ZalsaLix.Color(1.0f, 0.1f, 0.1f, 0.75f * alpha);
-                App.sDrawing.Sprite(74, Drawing.DrawTypes.RotateCenterHotspot, pos,
+                App.sDrawing.Sprite((int)ResourceManager.Textures.UISoftCircle, Drawing.DrawTypes.RotateCenterHotspot, pos,
                     0.0f, m_halfwidth, m_halfwidth * 2.0f, cl, cl, 0.0f);
             }
         }

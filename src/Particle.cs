@@ -338,28 +338,28 @@ public class Particle
 			float alpha1 = m_Life / m_MaxLife;
 			float i1 = (1.0f - alpha1);
 			ZalsaLix.Color colour1 = new ZalsaLix.Color(m_Colour.r, m_Colour.g, m_Colour.b, m_Colour.a * alpha1 * 0.8f);
-			App.sDrawing.ParticleCircle(46, m_Position, 0.3f+(i1*i1)*4.0f, colour1);
+			App.sDrawing.ParticleCircle((int)ResourceManager.Textures.ParticleCircle, m_Position, 0.3f+(i1*i1)*4.0f, colour1);
 			break;
 			
 		case ParticleType.SpotSmall:
 			float alpha2 = m_Life / m_MaxLife;
 			float i2 = (1.0f - alpha2);
 			ZalsaLix.Color colour2 = new ZalsaLix.Color(m_Colour.r, m_Colour.g, m_Colour.b, m_Colour.a * alpha2 * 0.8f);
-			App.sDrawing.ParticleCircle(46, m_Position, 0.3f+(i2*i2)*1.0f, colour2);
+			App.sDrawing.ParticleCircle((int)ResourceManager.Textures.ParticleCircle, m_Position, 0.3f+(i2*i2)*1.0f, colour2);
 			break;
 			
 		case ParticleType.CircleSmall:
 			float alpha3 = m_Life / m_MaxLife;
 			float i3 = (1.0f - alpha3);
 			ZalsaLix.Color colour3 = new ZalsaLix.Color(m_Colour.r, m_Colour.g, m_Colour.b, m_Colour.a * alpha3 * 0.8f);
-			App.sDrawing.ParticleCircle(49, m_Position, 0.3f+(i3*i3)*1.0f, colour3);
+			App.sDrawing.ParticleCircle((int)ResourceManager.Textures.ParticleTexture1, m_Position, 0.3f+(i3*i3)*1.0f, colour3);
 			break;
 			
 		case ParticleType.Wing:
 			float alpha4 = m_Life / m_MaxLife;
 			ZalsaLix.Color colour4 = new ZalsaLix.Color(m_Colour.r, m_Colour.g, m_Colour.b, m_Colour.a*alpha4);
 			ZalsaLix.Color colour5 = new ZalsaLix.Color(m_Colour2.r, m_Colour2.g, m_Colour2.b, m_Colour2.a*alpha4);
-			App.sDrawing.Sprite(45, Drawing.DrawTypes.RotateCenterHotspot, m_Position, m_Angle, 0.5f, 2.0f, colour4, colour5);
+			App.sDrawing.Sprite((int)ResourceManager.Textures.ParticleSoftCircle, Drawing.DrawTypes.RotateCenterHotspot, m_Position, m_Angle, 0.5f, 2.0f, colour4, colour5);
 			break;
 			
 		case ParticleType.PulseLaser:
@@ -412,7 +412,7 @@ public class Particle
 			// Beam draws on the ammo layer; the previous layer is restored for the following
 			// particles.
 			Drawing.Layers oldDrawingLayers = App.sDrawing.SwapLayer(Drawing.Layers.ForegroundAmmo);
-			App.sDrawing.SpriteLine(47, source, target, 0.25f, colour6, colour6);
+			App.sDrawing.SpriteLine((int)ResourceManager.Textures.ParticleSoftSidesSquare, source, target, 0.25f, colour6, colour6);
 			App.sDrawing.SwapLayer(oldDrawingLayers);
 			break;
 			
@@ -430,7 +430,7 @@ public class Particle
 				j /= 0.5f;
 			}
 			ZalsaLix.Color colour7 = new ZalsaLix.Color(m_Colour.r, m_Colour.g, m_Colour.b, m_Colour.a*j * m_Alpha);
-			App.sDrawing.ParticleCircle(45, m_Position, 1.0f, colour7);
+			App.sDrawing.ParticleCircle((int)ResourceManager.Textures.ParticleSoftCircle, m_Position, 1.0f, colour7);
 			break;
 			
 		case ParticleType.ExplosionFlash:
@@ -439,7 +439,7 @@ public class Particle
 				m_Rendered = true;
 			}
 			ZalsaLix.Color colourE = new ZalsaLix.Color(1.0f,0.4f,0.3f,0.7f);
-			App.sDrawing.Sprite(45, m_Position, m_Radius * 1.05f, colourE);
+			App.sDrawing.Sprite((int)ResourceManager.Textures.ParticleSoftCircle, m_Position, m_Radius * 1.05f, colourE);
 			break;
 			
 		case ParticleType.ExplosionBloom:
@@ -461,7 +461,7 @@ public class Particle
 			c.a *= 0.5f;
 			c.a *= 1.0f-a;
 			
-			App.sDrawing.Sprite(46, m_Position, r, c);
+			App.sDrawing.Sprite((int)ResourceManager.Textures.ParticleCircle, m_Position, r, c);
 			break;
 			
 		case ParticleType.Warning:
@@ -469,7 +469,7 @@ public class Particle
 			float i6 = (1.0f - alpha6);
 			ZalsaLix.Color colour8 = new ZalsaLix.Color(m_Colour.r, m_Colour.g, m_Colour.b, m_Colour.a * alpha6);
 			// The ring grows from radius 3 to 11 as it fades.
-			App.sDrawing.ParticleCircle(49, m_Position, 3.0f+(i6*i6)*8.0f, colour8);
+			App.sDrawing.ParticleCircle((int)ResourceManager.Textures.ParticleTexture1, m_Position, 3.0f+(i6*i6)*8.0f, colour8);
 			break;
 		}
 	}

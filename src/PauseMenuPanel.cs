@@ -90,7 +90,7 @@ public class PauseMenuPanel : GuiPanel
 		base.Render(parent);
 
 		App.sDrawing.SetLayer(Drawing.Layers.GuiBackground);
-		App.sDrawing.RectColLR(74, Rect.Position + new Vector2(0.4f, 0.1f), 0.8f, 0.1f, new Color(1.0f, 1.0f, 1.0f, 0.5f * Alpha), new Color(1.0f, 1.0f, 1.0f, 0.0f));
+		App.sDrawing.RectColLR((int)ResourceManager.Textures.UISoftCircle, Rect.Position + new Vector2(0.4f, 0.1f), 0.8f, 0.1f, new Color(1.0f, 1.0f, 1.0f, 0.5f * Alpha), new Color(1.0f, 1.0f, 1.0f, 0.0f));
 	}
 
 	public override bool OnMessage(GuiSystem.MessageType msg, float x, float y, float value)

@@ -499,7 +499,7 @@ public class PlayerShip : Vehicle
             App.sDrawing.SetLayer(Drawing.Layers.HudGameTransition);
             float aspectRatio = App.sDisplaySettings.AspectRatio();
             Vector2 middleOffset = new Vector2(0.5f, 0.5f);
-            App.sDrawing.GuiImage(75, mVirtualPadPosition + middleOffset, App.sPlayerState.VirtualPadSize * 2, App.sPlayerState.VirtualPadSize * aspectRatio * 2, new Color(0f, 0f, 0f, 0.5f));
+            App.sDrawing.GuiImage((int)ResourceManager.Textures.UIHardCircle, mVirtualPadPosition + middleOffset, App.sPlayerState.VirtualPadSize * 2, App.sPlayerState.VirtualPadSize * aspectRatio * 2, new Color(0f, 0f, 0f, 0.5f));
             App.sDrawing.GuiImage(78, mVirtualPadPosition + middleOffset, App.sPlayerState.VirtualPadSize * 2, App.sPlayerState.VirtualPadSize * aspectRatio * 2, new Color(1f, 1f, 1f, 0.5f));
             float padLength = mVirtualPadStickPosition.magnitude;
             padLength = TTMathf.Min(padLength, App.sPlayerState.VirtualPadSize);
@@ -509,7 +509,7 @@ public class PlayerShip : Vehicle
             mVirtualPadStickPosition.x /= aspectRatio;
             mVirtualPadStickPosition *= padLength;
             mVirtualPadStickPosition += mVirtualPadPosition;
-            App.sDrawing.GuiImage(74, mVirtualPadStickPosition + middleOffset, App.sPlayerState.VirtualPadSize / 2 * 2, App.sPlayerState.VirtualPadSize / 2 * aspectRatio * 2, new Color(1f, 1f, 1f, 0.6f));
+            App.sDrawing.GuiImage((int)ResourceManager.Textures.UISoftCircle, mVirtualPadStickPosition + middleOffset, App.sPlayerState.VirtualPadSize / 2 * 2, App.sPlayerState.VirtualPadSize / 2 * aspectRatio * 2, new Color(1f, 1f, 1f, 0.6f));
             App.sDrawing.GuiImage(79, mVirtualPadStickPosition + middleOffset, App.sPlayerState.VirtualPadSize / 2 * 1.5f, App.sPlayerState.VirtualPadSize / 2 * aspectRatio * 1.5f, new Color(1f, 1f, 1f, 0.4f));
         }
 
@@ -531,8 +531,8 @@ public class PlayerShip : Vehicle
                     {
                         if(((AISteerPlayer)mBehaviour.Steering).mControlTargetEnabled)
                         {
-                            App.sDrawing.GuiImage(75, mVirtualPadPosition + middleOffset, App.sPlayerState.VirtualPadSize * 2, App.sPlayerState.VirtualPadSize * aspectRatio * 2, new Color(1f, 1f, 1f, 0.1f));
-                            App.sDrawing.GuiImage(75, mVirtualPadPosition + middleOffset, App.sPlayerState.VirtualPadSize * 2 * App.sPlayerState.VirtualPadDeadZone, App.sPlayerState.VirtualPadSize * aspectRatio * 2 * App.sPlayerState.VirtualPadDeadZone, new Color(1f, 0f, 0f, 0.15f));
+                            App.sDrawing.GuiImage((int)ResourceManager.Textures.UIHardCircle, mVirtualPadPosition + middleOffset, App.sPlayerState.VirtualPadSize * 2, App.sPlayerState.VirtualPadSize * aspectRatio * 2, new Color(1f, 1f, 1f, 0.1f));
+                            App.sDrawing.GuiImage((int)ResourceManager.Textures.UIHardCircle, mVirtualPadPosition + middleOffset, App.sPlayerState.VirtualPadSize * 2 * App.sPlayerState.VirtualPadDeadZone, App.sPlayerState.VirtualPadSize * aspectRatio * 2 * App.sPlayerState.VirtualPadDeadZone, new Color(1f, 0f, 0f, 0.15f));
                         }
                         break;
                     }

@@ -108,16 +108,16 @@ public class PopupTextPanel : GuiPanel
 		App.sDrawing.SetLayer(Drawing.Layers.GuiBackground);
 		GuiRect overall = new GuiRect(0.0f, 0.0f, 1.0f, 1.0f);
 		// Full-screen dimmer at up to 0.4 alpha behind the dialog.
-		App.sDrawing.Rect(74, new Vector2(overall.CentreX, overall.CentreY), overall.Width, overall.Height, new Color(0.0f, 0.0f, 0.0f, 0.4f * m_Fade.Alpha()));
+		App.sDrawing.Rect((int)ResourceManager.Textures.UISoftCircle, new Vector2(overall.CentreX, overall.CentreY), overall.Width, overall.Height, new Color(0.0f, 0.0f, 0.0f, 0.4f * m_Fade.Alpha()));
 		
 		// Background.
 		GuiRect rect = Rect;
 		Color colour = BGColour;
 		colour.a = colour.a * Alpha;
-		App.sDrawing.Rect(74, new Vector2(rect.CentreX, rect.CentreY), rect.Width, rect.Height, 0.01f, colour);
+		App.sDrawing.Rect((int)ResourceManager.Textures.UISoftCircle, new Vector2(rect.CentreX, rect.CentreY), rect.Width, rect.Height, 0.01f, colour);
 		
 		float bar_height = 0.1f;
-		App.sDrawing.RectColLR(74, new Vector2(rect.CentreX, rect.Top + (bar_height / 2)), rect.Width, bar_height, new Color(1.0f, 1.0f, 1.0f, 0.5f * Alpha), new Color(1.0f, 1.0f, 1.0f, 0.0f));
+		App.sDrawing.RectColLR((int)ResourceManager.Textures.UISoftCircle, new Vector2(rect.CentreX, rect.Top + (bar_height / 2)), rect.Width, bar_height, new Color(1.0f, 1.0f, 1.0f, 0.5f * Alpha), new Color(1.0f, 1.0f, 1.0f, 0.0f));
 
 		base.Render(parent);
 		
