@@ -696,7 +696,7 @@ public class Grass
 
     /// <summary>
     /// Tries random spots in the area that are spaced apart from other grass and flora. After each
-    /// round of 20 good tries the spacing shrinks to 65%, over 8 rounds, before giving up.
+    /// round of 20 tries the spacing shrinks to 65%, over 8 rounds, before giving up.
     /// </summary>
     public bool AreaFindGrowPositionAngle(ZalsaLix.Vector2 position, ZalsaLix.Vector2 size, int grassCount)
     {
@@ -723,9 +723,6 @@ public class Grass
                 //The an acceptable spot to put soil
                 if (DistanceField.GetPoint(mPosition) >= 140)
                 {
-                    // A spot inside solid scenery does not use up an attempt, so this can loop for
-                    // a long time in an area that is mostly solid.
-                    attemptCount++;
                     continue;
                 }
 

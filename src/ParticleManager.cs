@@ -115,7 +115,7 @@ public class ParticleManager
 	
 	public void AddParticle(Particle.ParticleType type, ZalsaLix.Vector2 position, ZalsaLix.Vector2 velocity, ZalsaLix.Color colour1, ZalsaLix.Color colour2, float scale=1.0f)
     {
-        Particle particle = new Particle();
+        Particle particle = GetInactiveParticle();
 		
 		m_ParticlesToAdd.Add(particle);
         particle.Activate(type, position, velocity, colour1, colour2, scale);
@@ -123,7 +123,7 @@ public class ParticleManager
 	
 	public void AddParticle(Particle.ParticleType type, ZalsaLix.Vector2 position, float radius, Team team, float time=1.0f)
 	{
-		Particle particle = new Particle();
+		Particle particle = GetInactiveParticle();
 		
 		m_ParticlesToAdd.Add(particle);
         particle.Activate(type, position, radius, team, time);
@@ -131,7 +131,7 @@ public class ParticleManager
 	
 	public void AddPulseLaser(Entity source, SpriteInstance.RawElement sourceRawElement, ZalsaLix.Vector2 offset, ZalsaLix.Vector2 position)
 	{
-		Particle particle = new Particle();
+		Particle particle = GetInactiveParticle();
 		
 		m_ParticlesToAdd.Add(particle);
         particle.ActivatePulseLaser(source, sourceRawElement, offset, position);
@@ -139,7 +139,7 @@ public class ParticleManager
 	
 	public void AddPulseLaser(Entity source, SpriteInstance.RawElement sourceRawElement, ZalsaLix.Vector2 offset, FloraLeaf leaf)
 	{
-		Particle particle = new Particle();
+		Particle particle = GetInactiveParticle();
 		
 		m_ParticlesToAdd.Add(particle);
         particle.ActivatePulseLaser(source, sourceRawElement, offset, leaf);
@@ -147,7 +147,7 @@ public class ParticleManager
 	
 	public void AddPulseLaser(Entity source, SpriteInstance.RawElement sourceRawElement, ZalsaLix.Vector2 offset, Entity target, SpriteInstance.RawElement targetRawElement = null)
 	{
-		Particle particle = new Particle();
+		Particle particle = GetInactiveParticle();
 		
 		m_ParticlesToAdd.Add(particle);
         particle.ActivatePulseLaser(source, sourceRawElement, offset, target, targetRawElement);

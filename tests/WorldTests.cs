@@ -54,6 +54,20 @@ public class WorldTests
         return GameHost.Do(() => (T)App.sMobManager.ActiveMobs.Find(m => m is T && (((Entity)m).mPosition - at).magnitude < 1));
     }
 
+    /// <summary>
+    /// The particles the particle manager holds: live, queued and pooled.
+    /// </summary>
+    static int ParticlesHeld()
+    {
+        return GameHost.Do(() =>
+        {
+            int count = 0;
+            foreach (string field in new[] { "m_Particles", "m_ParticlesToAdd", "m_ParticlesInactive" })
+                count += ((System.Collections.ICollection)typeof(ParticleManager).GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(App.sParticleManager)).Count;
+            return count;
+        });
+    }
+
     [Fact]
     public void FlyingIntoAHiddenPlayerColonyDiscoversIt()
     {
@@ -99,6 +113,21 @@ public class WorldTests
     }
 
     [Fact]
+    public void GrassIsScatteredOverOpenGroundAndRefusedWhereTheAreaIsAllScenery()
+    {
+        InHub(() => true);
+        int grass = GameHost.Do(() => App.sGrassManager.mGrassInstanceList.Count);
+        Script("SpawnGrassArea Type Default Position 360 420 Size 32 32 Amount 3");
+        Assert.Equal(grass + 3, GameHost.Do(() => App.sGrassManager.mGrassInstanceList.Count));
+
+        // Beyond the level's edge every spot reads as scenery: the spawn gives up, not hangs.
+        System.Threading.Thread spawn = new System.Threading.Thread(() => Script("SpawnGrassArea Type Default Position -64 -64 Size 16 16 Amount 1")) { IsBackground = true };
+        spawn.Start();
+        Assert.True(spawn.Join(30000), "the spawn returned");
+        Assert.Equal(grass + 3, GameHost.Do(() => App.sGrassManager.mGrassInstanceList.Count));
+    }
+
+    [Fact]
     public void ASentrySeedlingAttacksTheShipOnceItComesInRange()
     {
         InHub(() => true);
@@ -126,8 +155,13 @@ public class WorldTests
         Script("SpawnEntities Type ProximityMine Position " + at.x + " " + at.y + " Team Enemy");
         Explosive mine = Find<Explosive>(at);
 
+        int particles = ParticlesHeld();
         Assert.True(GameHost.Until(() => !mine.IsAlive, 120));
         Assert.True(GameHost.Do(() => Ship.Health) < health - 9);
+
+        // The blast's flash, bloom and spots are taken from the particle pool and go back to it.
+        GameHost.Frames(60);
+        Assert.Equal(particles, ParticlesHeld());
     }
 
     [Fact]
