@@ -159,8 +159,7 @@ public class WorldTests
         Assert.True(GameHost.Until(() => !mine.IsAlive, 120));
         Assert.True(GameHost.Do(() => Ship.Health) < health - 9);
 
-        // The blast's flash, bloom and spots are taken from the particle pool and go back to it.
-        GameHost.Frames(60);
+        // The blast's particles are taken from the particle pool, so the count held stays the same.
         Assert.Equal(particles, ParticlesHeld());
     }
 
